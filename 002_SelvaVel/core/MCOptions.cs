@@ -16,9 +16,16 @@ namespace SelvaVel
     {
         public enum MCPrecision { DISPLAY, HIGH }
         public enum MCNumericDecision { ALLWAYS_SYMBOLIC, NUMERIC_IN_EVAL }
-        public enum MCCheckIdentifierError { NONE = 0 }
+        /// <summary>
+        /// Result of MCExpression.isValidName; NONE (0) is a valid name.
+        /// </summary>
+        public enum MCCheckIdentifierError { NONE = 0, EMPTY, INVALID_CHARACTERS, RESERVED_NAME }
+        /// <summary>
+        /// The flags of MCExpression.isValidName, passed as int: KEYWORDS (16) refuses the names
+        /// of the language's constants and functions.
+        /// </summary>
         [Flags]
-        public enum MCForbiddenNames { MUST_NOT_CONTAIN_UNITS_AND_GREEK = 16 }
+        public enum MCForbiddenNames { KEYWORDS = 16 }
 
         private static MCOptions mainOptionElement = null;
         private static readonly MCOptions defaultOptions = new MCOptions();

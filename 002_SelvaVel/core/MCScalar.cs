@@ -129,6 +129,20 @@ namespace SelvaVel
         }
 
         /// <summary>
+        /// True if symbolic processing replaces the scalar by its value (substituteFlag), so it
+        /// can't serve as a variable.
+        /// </summary>
+        public bool isFixValue() { return substituteFlag; }
+        /// <summary>
+        /// Makes the scalar a variable that symbolic processing keeps by name.
+        /// </summary>
+        public void setToUsableVariable()
+        {
+            substituteFlag = false;
+            scalarType = MCScalarType.VARIABLE;
+        }
+
+        /// <summary>
         /// Rounds the real and the imaginary part each to the nearest integer when it lies within tol of it.
         /// </summary>
         public void alterGanzzahlWithTolerance(double tol)

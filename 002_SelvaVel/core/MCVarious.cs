@@ -63,8 +63,8 @@ namespace SelvaVel
 
         #region validation
         /// <summary>
-        /// True if s may be placed in the lists: its name is an identifier and its definition does
-        /// not depend on itself, directly or through other elements. An element of the same name
+        /// True if s may be placed in the lists: its name is an identifier, its definition parses and
+        /// does not depend on itself, directly or through other elements. An element of the same name
         /// counts as replaced. On false the reason is shown.
         /// </summary>
         public static bool validationCheck(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl, MCScalar s)
@@ -85,6 +85,12 @@ namespace SelvaVel
             if (!isIdentifier(name))
             {
                 showMessage("Der Bezeichner [" + name + "] ist ungültig! Er muss mit einem Buchstaben oder '_' beginnen und darf nur Buchstaben, Ziffern und '_' enthalten.");
+                return false;
+            }
+            string syntaxError = getSyntaxError(itemS, itemM, itemF);
+            if (syntaxError != null)
+            {
+                showMessage("Syntaxfehler in der Definition von [" + name + "]:\r\n\n" + syntaxError);
                 return false;
             }
             Predicate<string> other = x => string.CompareOrdinal(x, name) != 0;
@@ -139,7 +145,7 @@ namespace SelvaVel
             List<(int start, int length)> spans = getIdentifierSpans(name ?? string.Empty);
             return spans.Count == 1 && spans[0].length == name.Length;
         }
-        private static IEnumerable<string> getIdentifiers(string text)
+        internal static IEnumerable<string> getIdentifiers(string text)
         {
             return getIdentifierSpans(text ?? string.Empty).Select(x => text.Substring(x.start, x.length));
         }

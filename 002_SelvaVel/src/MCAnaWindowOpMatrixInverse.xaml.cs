@@ -192,8 +192,7 @@ namespace SelvaVel
       bool rc = true;
 
       if (MCExpression.isValidName(cp.name, ref errStr, null,
-                MCkeyWord.MCKeyWordType.RESERVED |
-                MCkeyWord.MCKeyWordType.SPECIAL) != MCExpression.MCErrorCode.NONE)
+                (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
       {
         MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n\r\n" + errStr, "Fehler");
         rc = false;

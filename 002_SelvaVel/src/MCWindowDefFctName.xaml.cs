@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Forms;
 using MessageBox = System.Windows.MessageBox;
 
-using MCExpression;
+using static SelvaVel.MCExpression;
 
 namespace SelvaVel
 {
@@ -54,7 +54,7 @@ namespace SelvaVel
             string errString = string.Empty;
 
             // Teste Namenseingabe auf RichtigKEIT
-            if (MCExpr.isValidName(mcFct.name, ref errString, null, 16) != 0)
+            if (MCExpression.isValidName(mcFct.name, ref errString, null, 16) != 0)
             {
                 MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n" +
                                 "\n" + errString, "Fehler");
@@ -83,7 +83,7 @@ namespace SelvaVel
             MCFct mcFct = new MCFct();
             // The name is prepared before validation, so the check, the duplicate search and the
             // stored entry all use the same form.
-            mcFct.name = MCExpr.getPreparedNameString(this.textBoxFctName.Text);
+            mcFct.name = MCExpression.getPreparedNameString(this.textBoxFctName.Text);
             return mcFct;
         }
 

@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using MessageBox = System.Windows.MessageBox;
 
-using MCExpression;
+using static SelvaVel.MCExpression;
 
 namespace SelvaVel
 {
@@ -69,7 +69,7 @@ namespace SelvaVel
 
             // The result is ignored. Any text it writes to errString is collected with the checks
             // below, so all problems appear in one message.
-            MCExpr.isValidName(mcMat.name, ref errString, null, 16);
+            MCExpression.isValidName(mcMat.name, ref errString, null, 16);
 
             // Rows and columns must both lie in 1..200 inclusive.
             if (mcMat.rows < 1 || mcMat.columns < 1 || mcMat.rows > 200 || mcMat.columns > 200)
@@ -126,7 +126,7 @@ namespace SelvaVel
             // caught in buttonOk_Click.
             Regex regex = new Regex("[^0-9]");
 
-            matrixItem.name = MCExpr.getPreparedNameString(this.textBoxName.Text);
+            matrixItem.name = MCExpression.getPreparedNameString(this.textBoxName.Text);
             matrixItem.rows = Convert.ToInt32(regex.Replace(this.textBoxRows.Text, string.Empty), MCOptions.getMainOptionElement().cultureProvider);
             matrixItem.columns = Convert.ToInt32(regex.Replace(this.textBoxColumns.Text, string.Empty), MCOptions.getMainOptionElement().cultureProvider);
             // IsChecked is nullable; an indeterminate state counts as unchecked.

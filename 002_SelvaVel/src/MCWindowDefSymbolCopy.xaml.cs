@@ -316,7 +316,7 @@ namespace SelvaVel
                         return;
                     }
 
-                    if (MCExpression.isValidName(newName, ref strMsg) != MCExpression.MCTokenAlgoErrType.NO_ERR)
+                    if (MCExpression.isValidName(newName, ref strMsg) != MCOptions.MCCheckIdentifierError.NONE)
                     {
                         System.Windows.MessageBox.Show("Bitte prüfen Sie Ihre Eingabe!" + " Der eingegebene Bezeichner [" + newName + "] entspricht nicht" +
                                                            " den Gültigkeitsvorgaben und ist nicht verwendbar:\r\n\n" + strMsg,
@@ -462,7 +462,7 @@ namespace SelvaVel
                         return;
                     }
 
-                    if (MCExpression.isValidName(newName, ref strMsg) != MCExpression.MCTokenAlgoErrType.NO_ERR)
+                    if (MCExpression.isValidName(newName, ref strMsg) != MCOptions.MCCheckIdentifierError.NONE)
                     {
                         System.Windows.MessageBox.Show("Bitte prüfen Sie Ihre Eingabe!" + " Der eingegebene Bezeichner [" + newName + "] entspricht nicht" +
                                                            " den Gültigkeitsvorgaben und ist nicht verwendbar:\r\n\n" + strMsg,

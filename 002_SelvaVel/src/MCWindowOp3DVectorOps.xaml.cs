@@ -321,7 +321,7 @@ namespace SelvaVel
 
             // Only the syntax of the result name is checked here. Clashes with existing names are
             // handled when the result is stored.
-            if (MCExpression.MCExprError.NOERROR != MCExpression.isValidName(mcMat.name, ref partOfMessage_str))
+            if (MCOptions.MCCheckIdentifierError.NONE != MCExpression.isValidName(mcMat.name, ref partOfMessage_str))
             {
                 MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n\r\n" + partOfMessage_str, "Fehler");
                 isValid = false;

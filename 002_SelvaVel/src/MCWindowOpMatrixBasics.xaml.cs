@@ -289,7 +289,7 @@ namespace SelvaVel
 
 
       // Only the name is validated. A failing check shows the error text and returns false.
-      if(MCExpression.isValidName(mcMat.name, ref errorStr) != MCExpression.MCExprError.OK)
+      if(MCExpression.isValidName(mcMat.name, ref errorStr) != MCOptions.MCCheckIdentifierError.NONE)
       { System.Windows.MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :" + "\r\n" + errorStr, "Fehler"); retVal= false; }
 
       return retVal;

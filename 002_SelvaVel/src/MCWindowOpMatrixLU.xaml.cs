@@ -232,7 +232,7 @@ namespace SelvaVel
     private bool validationCheck(string name, ref string rc_str)
     {
       rc_str = string.Empty;
-      return (MCExpression.isValidName(name, ref rc_str) == MCExpression.MCExprNameError.NOERROR);
+      return (MCExpression.isValidName(name, ref rc_str) == MCOptions.MCCheckIdentifierError.NONE);
     }
 
 

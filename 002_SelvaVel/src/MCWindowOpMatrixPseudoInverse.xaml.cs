@@ -210,9 +210,9 @@ namespace SelvaVel
             string names = string.Empty;
             bool ret = true;
 
-            // Names with a leading '$' are accepted. On failure the text gathered in names is
+            // On failure the text gathered in names is
             // shown.
-            if (MCExpression.isValidName(cp.name, ref names,null,(int) MCExpression.MC_VALIDATION_FLAGS.MC_ALLOW_DOLLAR_CHAR_AS_PREFIX) != MCExpression.MCValidationError.MC_OK)
+            if (MCExpression.isValidName(cp.name, ref names,null,16) != MCOptions.MCCheckIdentifierError.NONE)
             {
                 System.Windows.MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n\r\n" + names,
                                                "Fehler");

@@ -170,7 +170,7 @@ namespace SelvaVel
         {
             string sE = string.Empty;
             bool isOk = true;
-            if (MCExpression.isValidName(cp.name, ref sE) != MCExpression.MCEvalError.NO_ERR)
+            if (MCExpression.isValidName(cp.name, ref sE) != MCOptions.MCCheckIdentifierError.NONE)
             {
                 MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :" + "\r\n\r\n" + sE, "Fehler");
                 isOk = false;

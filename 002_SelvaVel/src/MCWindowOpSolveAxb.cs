@@ -320,7 +320,7 @@ namespace SelvaVel
             
 			// isValidName writes the rejected part of the name into invalidStringPassed, and that
 			// text is shown to the user.
-			if (MCExpression.isValidName(mcMat.name, ref invalidStringPassed) != MCExpression.MCErrorCode.NONE) {               
+			if (MCExpression.isValidName(mcMat.name, ref invalidStringPassed) != MCOptions.MCCheckIdentifierError.NONE) {               
 				MessageBox.Show(	"Bitte prüfen Sie Ihre Eingaben! :" + "\r\n" +
 									"\r\n" +
 									invalidStringPassed, 

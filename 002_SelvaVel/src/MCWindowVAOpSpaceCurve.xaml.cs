@@ -597,37 +597,37 @@ namespace SelvaVel
             try
             {
                 // Empty names are allowed: a result with an empty name is computed but not stored.
-                if (textBox_T.Text.Length > 0 && (MCExpression.isValidName(textBox_T.Text, ref reVal) != MCExpression.MC_ERROR.MC_OK))
+                if (textBox_T.Text.Length > 0 && (MCExpression.isValidName(textBox_T.Text, ref reVal) != MCOptions.MCCheckIdentifierError.NONE))
                 {
                     errStr += "T: " + reVal;
                 }
 
-                if (textBox_dsdt_Name.Text.Length > 0 && (MCExpression.isValidName(textBox_dsdt_Name.Text, ref reVal) != MCExpression.MC_ERROR.MC_OK))
+                if (textBox_dsdt_Name.Text.Length > 0 && (MCExpression.isValidName(textBox_dsdt_Name.Text, ref reVal) != MCOptions.MCCheckIdentifierError.NONE))
                 {
                     errStr += "dsdt: " + reVal;
                 }
 
-                if (textBox_T0.Text.Length > 0 && (MCExpression.isValidName(textBox_T0.Text, ref reVal) != MCExpression.MC_ERROR.MC_OK))
+                if (textBox_T0.Text.Length > 0 && (MCExpression.isValidName(textBox_T0.Text, ref reVal) != MCOptions.MCCheckIdentifierError.NONE))
                 {
                     errStr += "T0: " + reVal;
                 }
 
-                if (textBox_kappa_Name.Text.Length > 0 && (MCExpression.isValidName(textBox_kappa_Name.Text, ref reVal) != MCExpression.MC_ERROR.MC_OK))
+                if (textBox_kappa_Name.Text.Length > 0 && (MCExpression.isValidName(textBox_kappa_Name.Text, ref reVal) != MCOptions.MCCheckIdentifierError.NONE))
                 {
                     errStr += "kappa: " + reVal;
                 }
 
-                if (textBox_N0.Text.Length > 0 && (MCExpression.isValidName(textBox_N0.Text, ref reVal) != MCExpression.MC_ERROR.MC_OK))
+                if (textBox_N0.Text.Length > 0 && (MCExpression.isValidName(textBox_N0.Text, ref reVal) != MCOptions.MCCheckIdentifierError.NONE))
                 {
                     errStr += "N0: " + reVal;
                 }
 
-                if (textBox_B0.Text.Length > 0 && (MCExpression.isValidName(textBox_B0.Text, ref reVal) != MCExpression.MC_ERROR.MC_OK))
+                if (textBox_B0.Text.Length > 0 && (MCExpression.isValidName(textBox_B0.Text, ref reVal) != MCOptions.MCCheckIdentifierError.NONE))
                 {
                     errStr += "B0: " + reVal;
                 }
 
-                if (textBox_tau_Name.Text.Length > 0 && (MCExpression.isValidName(textBox_tau_Name.Text, ref reVal) != MCExpression.MC_ERROR.MC_OK))
+                if (textBox_tau_Name.Text.Length > 0 && (MCExpression.isValidName(textBox_tau_Name.Text, ref reVal) != MCOptions.MCCheckIdentifierError.NONE))
                 {
                     errStr += "tau: " + reVal;
                 }

@@ -1309,7 +1309,7 @@ namespace SelvaVel
 				{
 					MessageBox.Show("Exception im Werte-Update aufgetreten!\r\nrc=[" + rc.ToString() + "]\r\n" + mcObjPassed.excStr, "Fehler");
 				}
-				else if (rc == MCVarious.MCValueUpdateObjPassed.RCCode.NOISE_IN_DATA)
+				else if (rc == MCVarious.MCValueUpdateObjPassed.RCCode.NO_ERROR)
 				{
 					MessageBox.Show(mcObjPassed.excStr, "Nachricht:", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				}

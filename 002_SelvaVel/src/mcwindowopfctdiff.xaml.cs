@@ -393,7 +393,7 @@ namespace SelvaVel
 
             // Checks only the syntax of the name. Clashes with existing variables are handled when
             // the result is stored.
-            if (MCExpression.isValidName(targetName, ref errorStr, null, MCOptions.MCForbiddenNames.MUST_NOT_CONTAIN_UNITS_AND_GREEK) != MCExpression.MCExpressionErrorCode.NO_ERROR)
+            if (MCExpression.isValidName(targetName, ref errorStr, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
             {
                 MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n\r\n" + errorStr, "Fehler");
                 bResult = false;

@@ -299,7 +299,7 @@ namespace SelvaVel
         {
             bool ok = true;
 
-            if (MCExpression.isValidName(name, ref rc_str, null) != MCExpression.MCExpressionError.OK)
+            if (MCExpression.isValidName(name, ref rc_str, null) != MCOptions.MCCheckIdentifierError.NONE)
                 ok = false;
 
             return ok;
