@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Numerics;
 using MCNumerics;
 using MCPhysics;
-using MCExpression;
+using static SelvaVel.MCExpression;
 
 namespace SelvaVel
 {
