@@ -58,7 +58,7 @@ namespace SelvaVel
 
 
 		// name of the function to select in the combo
-		public MCWindowDefFct(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, string name)
+		public MCWindowDefFct(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, string name = "")
 		{
 			InitializeComponent();
 
@@ -847,8 +847,9 @@ namespace SelvaVel
 			{
 				objPassed.result = eOk;
 				objPassed.resultOfSimplify = sResult;
+				objPassed.excStr = excssStr;
 
-				objPassed.rc = MCObjPassed.RCCode.NO_ERROR;
+				objPassed.rc = (eOk == null && sResult == null) ? MCObjPassed.RCCode.EXCEPTION : MCObjPassed.RCCode.NO_ERROR;
 			}
 
 			// Controls may only be touched on the UI thread, so the outcome is posted through the

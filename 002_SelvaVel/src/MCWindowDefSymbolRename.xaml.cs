@@ -963,6 +963,7 @@ namespace SelvaVel
                 if ( !this.actionDone )
                     {
                     this.Close();
+                    return;
                     }
                 this.pOrgScalarList.Clear();
                 this.pOrgMatList.Clear();
