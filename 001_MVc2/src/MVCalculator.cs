@@ -44,7 +44,7 @@ namespace MVc2
         /// <summary>
         /// False on a syntax error or an unknown name.
         /// </summary>
-        private static bool resetTo(string text, List<MVConstDefinition> consts, params string[] variables)
+        public static bool resetTo(string text, List<MVConstDefinition> consts, params string[] variables)
         {
             src = text;
             pos = 0;

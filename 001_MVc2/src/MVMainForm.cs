@@ -1429,9 +1429,9 @@ namespace MVc2
                 scpt_2[0] = scpt_1[0];
                 scpt_2[1] = scpt_1[1] + (MVLABEL_MARKS_X_FACTOR) * pBoxMain.Height;
                 // The x label goes below the right end of the axis. It is kept inside the box
-                // horizontally and one font height above the bottom edge. Its left shift uses the
-                // length of the y label.
-                g.DrawString(cs.labelx, font, sBrushBlack, Math.Min(scpt_2[0] - cs.labely.Length * font.GetHeight() * MVLABEL_MARKS_XLABELTEXT_MULTIPLIER, pBoxMain.Width - g.MeasureString(cs.labelx, font).Width), Math.Min(scpt_2[1] + (1.0f) * font.GetHeight(), pBoxMain.Height - (1.0f) * font.GetHeight()));
+                // horizontally and one font height above the bottom edge. Its left shift uses its
+                // own length.
+                g.DrawString(cs.labelx, font, sBrushBlack, Math.Min(scpt_2[0] - cs.labelx.Length * font.GetHeight() * MVLABEL_MARKS_XLABELTEXT_MULTIPLIER, pBoxMain.Width - g.MeasureString(cs.labelx, font).Width), Math.Min(scpt_2[1] + (1.0f) * font.GetHeight(), pBoxMain.Height - (1.0f) * font.GetHeight()));
             }
 
             // Y-coordinate Axis
@@ -1619,11 +1619,9 @@ namespace MVc2
 
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    fPath = openFileDialog1.FileName;
-
                     // OpenOrCreate with read access: an empty file gives length 0, and the read
                     // loop is skipped.
-                    FileStream fileStream = new FileStream(fPath, FileMode.OpenOrCreate, FileAccess.Read);
+                    FileStream fileStream = new FileStream(openFileDialog1.FileName, FileMode.OpenOrCreate, FileAccess.Read);
 
                     br = new BinaryReader(fileStream);
 
@@ -1688,6 +1686,7 @@ namespace MVc2
                             fileEntryId = (MVc2FileFid)br.ReadInt32();
                         }
 
+                        fPath = openFileDialog1.FileName;
                         savedFlag = true;
 
                         string caseSensitiveDuplicatesErrorMessage;
@@ -1765,7 +1764,7 @@ namespace MVc2
             {
                 if (fPath != null)
                 {
-                    bw = new BinaryWriter(new FileStream(fPath, FileMode.OpenOrCreate, FileAccess.Write));
+                    bw = new BinaryWriter(new FileStream(fPath, FileMode.Create, FileAccess.Write));
                     bw.Write((int)MVc2FileFid.FID_MVC2_FILE_VERSION);
                     MVUpwardPortables.mvVersionNumber_currentFileFormat.writeToFile(bw);
 
@@ -1899,17 +1898,15 @@ namespace MVc2
                                     MVCoordSys csSave = mvModel.cs;
                                     mvModel.cs = new MVCoordSys();
                                     mvModel.csList = new List<MVCoordSys>();
-                                    if (!mvModel.readFromFile(br))
+                                    bool modelRead = false;
+                                    // Put back also when the read fails or throws.
+                                    try { modelRead = mvModel.readFromFile(br); }
+                                    finally { mvModel.csList = csListSave; mvModel.cs = csSave; }
+                                    if (!modelRead)
                                     {
                                         MessageBox.Show("Fehler beim Lesen der Datei! - unbekanntes Datenformat!", "Fehler", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
-                                        // On failure only the fields of the saved coordinate
-                                        // system are copied back into the new instance. The list
-                                        // is not restored on this path.
-                                        csSave.copyTo(mvModel.cs);
                                         return;
                                     }
-                                    mvModel.csList = csListSave;
-                                    mvModel.cs = csSave;
                                     break;
                                 default:
                                     MessageBox.Show("Fehler beim Lesen der Datei!" + "\r\n" + "Unbekanntes Datenelement!", "Fehler", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);

@@ -1,0 +1,19 @@
+using System;
+using System.Windows.Forms;
+
+namespace MVc2
+{
+    static class Program
+    {
+        /// <summary>
+        /// Starts the main window.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new MVMainForm());
+        }
+    }
+}
