@@ -14,7 +14,7 @@ namespace SelvaVel
     public partial class MCExpressionEval : MCExpression
     {
         public MCExpressionEval(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl) : base(sl, ml, fl) { }
-        protected MCExpressionEval(MCExpression other) : base(other) { }
+        public MCExpressionEval(MCExpression other) : base(other) { }
 
         public MCSymTab eval(string s, int depth = 0)
         {

@@ -102,8 +102,8 @@ namespace SelvaVel
             MCWindowOpFctNullstellenOverview.mcMethod = mcZeroParams.mcMethod;
 
             this.localDataField = mcZeroParams.data;
-            // BAIRSTOW_ALL and any other method fall to the default title, and in getDataSet they
-            // get the six x1..f(x3) columns.
+            // Both Bairstow methods share title and columns; interval halving and regula falsi
+            // get the six x1..f(x3) columns in getDataSet.
             switch (mcMethod)
             {
                 case MCZeroDetection.MCDetectionMethod.INTERVALL: 
@@ -119,6 +119,7 @@ namespace SelvaVel
                     this.Title = "Datenreihe des Newton-Verfahrens:";
                     break;
                 case MCZeroDetection.MCDetectionMethod.BAIRSTOW: 
+                case MCZeroDetection.MCDetectionMethod.BAIRSTOW_ALL:
                     this.Title = "Datenreihe des Bairstow-Verfahrens:";
                     break;
                 default: 
@@ -167,7 +168,7 @@ namespace SelvaVel
                 // die Optionen einlesen wg. der Genauigkeit
                 MCOptions ieo = MCOptions.getMainOptionElement();
 
-                if (mcMethod == MCZeroDetection.MCDetectionMethod.BAIRSTOW)
+                if (mcMethod == MCZeroDetection.MCDetectionMethod.BAIRSTOW || mcMethod == MCZeroDetection.MCDetectionMethod.BAIRSTOW_ALL)
                 {
                     this.col[0] = dt.Columns.Add("p", typeof(System.String));
                     this.col[1] = dt.Columns.Add("q", typeof(System.String));                

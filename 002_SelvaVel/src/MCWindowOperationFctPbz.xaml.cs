@@ -1192,10 +1192,9 @@ namespace SelvaVel
                         gotResult = true;
                         MCIntegrationResult xMCIntegrationResult = mcObjPassed.mcIntegrationScalarResult;
                         string builtResultStr = mcObjPassed.builtResultStr;
-                        // Only the code of the first integrated term decides how a scalar result
-                        // is shown. Codes from later terms affect only the cancellation and
-                        // exception checks above.
-                        MCIntegration.MCIntegrationReturnCode xRc = mcObjPassed.rcList.Count > 0 ? mcObjPassed.rcList[0] : MCIntegration.MCIntegrationReturnCode.UNDEF;
+                        // The first code of a term other than NO_ERROR decides how the sum is shown
+                        // and stored; NO_ERROR only when every term has it.
+                        MCIntegration.MCIntegrationReturnCode xRc = mcObjPassed.rcList.Count > 0 ? mcObjPassed.rcList.FirstOrDefault(x => x != MCIntegration.MCIntegrationReturnCode.NO_ERROR, mcObjPassed.rcList[0]) : MCIntegration.MCIntegrationReturnCode.UNDEF;
 
                         this.textBoxIntegral.Text = builtResultStr;
                         // For these codes the bounds could not be inserted, so the built string is
@@ -1329,7 +1328,7 @@ namespace SelvaVel
                                 MessageBox.Show("Das Integral konnte [" + rcList.Count(x => x == MCIntegration.MCIntegrationReturnCode.PARTIALLY_OR_COMPLETELY_NO_SOLUTION).ToString()
                                     + "] mal symbolisch ganz oder teilweise nicht gelöst werden!" + System.Environment.NewLine +
                                     "Die Lösung beinhaltet daher noch unberechnete Integrale. Für mit oberen und unteren Grenzen bestimmte Integrale schafft im Allgemeinen eine numerische Integration Abhilfe!" + System.Environment.NewLine +
-                                    "rc = [" + rcList.ToString() + "]");
+                                    "rc = [" + MCIntegration.MCIntegrationReturnCode.PARTIALLY_OR_COMPLETELY_NO_SOLUTION.ToString() + "]");
                             }
                         }
                         else
