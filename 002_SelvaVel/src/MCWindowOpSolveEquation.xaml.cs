@@ -378,8 +378,9 @@ namespace SelvaVel
 
         /// <summary>
         /// Undoes the swap from getAndCheckParameters. It puts the function back, drops the
-        /// temporary scalar and clears both references, so a second call on the same equation does
-        /// nothing. It does nothing for a null equation or a plain scalar variable.
+        /// temporary scalar and clears the function reference, so a second call on the same equation
+        /// does nothing; xn stays for getXnName in the result messages. It does nothing for a null
+        /// equation or a plain scalar variable.
         /// </summary>
         private void transferBackAbstractFct(MCEquation mcEqu)
         {
@@ -389,7 +390,6 @@ namespace SelvaVel
                 localScalarList.Remove(mcEqu.xn);
 
                 mcEqu.mcAbFct = null;
-                mcEqu.xn = null;
             }
         }
 
