@@ -344,7 +344,16 @@ namespace SelvaVel
         /// </summary>
         private void polynomial(MCEquation s, MCExprNode L, MCExprNode R)
         {
-            List<MCExprNode> c = polynomialCoefficients(MCExprNode.sub(L, R), x)?.ToList();
+            List<MCExprNode> c;
+            try
+            {
+                Dictionary<int, MCExprNode> k = MCPolynom.getCoefficients(this, MCExprNode.sub(L, R), x);
+                c = Enumerable.Range(0, k.Keys.Max() + 1).Select(i => k.TryGetValue(i, out MCExprNode v) ? v : zero).ToList();
+            }
+            catch (MCPolynom.MCPolynomException)
+            {
+                c = null;
+            }
             while (c?.Count > 0 && isNum(c[c.Count - 1], 0)) c.RemoveAt(c.Count - 1);
             if (c == null || c.Count > 3)
             {
@@ -393,42 +402,6 @@ namespace SelvaVel
             finish(s, r1, r2);
         }
 
-        /// <summary>
-        /// The coefficients c[0], c[1], ... of n as a polynomial in x, or null if n is none (x in a
-        /// denominator or a function, a power that is no natural number up to 16).
-        /// </summary>
-        internal static MCExprNode[] polynomialCoefficients(MCExprNode n, string x)
-        {
-            if (!contains(n, x)) return new[] { n };
-            switch (n)
-            {
-                case MCExprSym _:
-                    return new[] { zero, one };
-                case MCExprNeg g:
-                    return polynomialCoefficients(g.operand, x)?.Select(MCExprNode.neg).ToArray();
-                case MCExprBin b when b.op == '/':
-                    return contains(b.right, x) ? null : polynomialCoefficients(b.left, x)?.Select(c => MCExprNode.div(c, b.right)).ToArray();
-                case MCExprBin b:
-                    MCExprNode[] l = polynomialCoefficients(b.left, x), r = polynomialCoefficients(b.right, x);
-                    if (l == null || r == null) return null;
-                    if (b.op == '*') return times(l, r);
-                    return Enumerable.Range(0, Math.Max(l.Length, r.Length)).Select(i => b.op == '+' ?
-                        MCExprNode.add(i < l.Length ? l[i] : zero, i < r.Length ? r[i] : zero) : MCExprNode.sub(i < l.Length ? l[i] : zero, i < r.Length ? r[i] : zero)).ToArray();
-                case MCExprCall c when c.name == "sqr" || (c.name == "pow" && c.args[1] is MCExprNum e && isInteger(e.value) && e.value.Real >= 1 && e.value.Real <= 16):
-                    MCExprNode[] p = polynomialCoefficients(c.args[0], x), pw = p;
-                    int exponent = c.name == "sqr" ? 2 : (int)((MCExprNum)c.args[1]).value.Real;
-                    for (int i = 1; p != null && i < exponent; i++) pw = times(pw, p);
-                    return pw;
-                default:
-                    return null;
-            }
-        }
-        private static MCExprNode[] times(MCExprNode[] l, MCExprNode[] r)
-        {
-            MCExprNode[] p = Enumerable.Repeat(zero, l.Length + r.Length - 1).ToArray();
-            for (int i = 0; i < l.Length; i++) for (int k = 0; k < r.Length; k++) p[i + k] = MCExprNode.add(p[i + k], MCExprNode.mul(l[i], r[k]));
-            return p;
-        }
         #endregion closed forms
 
         #region ends, conditions and checks
