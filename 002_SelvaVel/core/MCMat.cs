@@ -34,9 +34,10 @@ namespace SelvaVel
         public enum MCMatSolveAlg
         {
             SOLVE_TYPE_G = 0, SOLVE_TYPE_GJ = 1, SOLVE_TYPE_GP = 2, SOLVE_TYPE_GJP = 3, SOLVE_TYPE_INVERSE = 4,
-            SOLVE_TYPE_DET = 5, SOLVE_TYPE_LR = 6, SOLVE_TYPE_SYMBOLIC_DET = 10
+            SOLVE_TYPE_DET = 5, SOLVE_TYPE_LR = 6, SOLVE_TYPE_JACOBI = 7, SOLVE_TYPE_GAUSS_SEIDEL = 8, SOLVE_TYPE_SOR = 9,
+            SOLVE_TYPE_SYMBOLIC_DET = 10
         }
-        public enum MCMatDetAlg { DET_TYPE_AUTO = 0, DET_TYPE_SYMBOLIC = 3 }
+        public enum MCMatDetAlg { DET_TYPE_AUTO = 0, DET_TYPE_RECURSIVE = 1, DET_TYPE_LR = 2, DET_TYPE_SYMBOLIC = 3 }
         public enum MCMatEigenvalueAlg { QR_ALG = 0, POLYNOM = 1, UNDEF = -1 }
         public enum MCMatEigenvectorAlg { FIRST_ALG_GJP = 0, SECOND_ALG_PSEUDOINVERSE = 1, UNDEF = -1 }
 

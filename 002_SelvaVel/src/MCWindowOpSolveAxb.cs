@@ -240,9 +240,9 @@ namespace SelvaVel
                 
 				if (MCMat.isIterativeSolver(algSolver)) {
 
-					// Changing IsChecked raises checkBoxSymbolic_Checked, which sets SelectedIndex
-					// to 10 or 3 and so re-enters this handler; the same holds for the IsChecked
-					// assignments in the other two branches.
+					// Changing IsChecked raises checkBoxSymbolic_Checked; unchecking falls back to
+					// index 3 only while the symbolic entry is still selected, so the chosen
+					// method stays.
 					checkBoxSymbolic.IsChecked				= false;
 					checkBoxSymbolic.Visibility				= Visibility.Hidden;
 					buttonIterativeParameters.Visibility	= Visibility.Visible;
@@ -342,7 +342,7 @@ namespace SelvaVel
 				// Index 10 is the symbolic Cramer entry and index 3 is Gauss-Jordan-Pivot, both
 				// taken from the entry order in the constructor.
 				comboBoxSolvingMethod.SelectedIndex = 10;
-			} else {
+			} else if (comboBoxSolvingMethod.SelectedIndex == 10) {
 				comboBoxSolvingMethod.SelectedIndex = 3;
 			}
 		}                
@@ -550,9 +550,10 @@ namespace SelvaVel
 				MCMat		mcFoundXMatItem	= mcObjPassed.mcMatX;
 				MCMat.MCMatError	rc				= mcObjPassed.rc;
 
-				if (mcFoundXMatItem != null) {                    
+				if (mcFoundXMatItem != null && (rc == MCMat.MCMatError.NONE || rc == MCMat.MCMatError.ERROR_NOT_CONVERGENT_YET)) {
 
-					// X is added to the local list only when no matrix of that name is listed yet.
+					// Only a solution, or the last step of an iterative method, is stored. X is
+					// added to the local list only when no matrix of that name is listed yet.
 					// A reused matrix is already in the list and must not be added twice.
 					MCMat	mcFoundItem = localMatList.Find(x => (String.Compare(x.name, mcFoundXMatItem.name) == 0));
 

@@ -681,7 +681,7 @@ namespace SelvaVel
                 
                 name = MCExpression.getPreparedNameString(textBoxEVecs_Name.Text);
                 if (validationCheck(name, ref helpStr))
-                    mcMatEvectors = new MCMat(name, mcMatA.rows, mcMatA.columns);
+                    mcMatEvectors = new MCMat(name);
                 else
                     winStr = winStr + "\r\nIn dem Bezeichner des Ergebnis-Eigenvektors: " + helpStr;
 
@@ -932,7 +932,7 @@ namespace SelvaVel
                     }
                     if (rc == MCMat.MCMatError.OK)
                     {
-                        // The preallocated n x n result is replaced by an n x k matrix, with one
+                        // The name-only result is replaced by an n x k matrix, with one
                         // column per kept vector. For a 3x3 matrix with eigenvalues 2, 2, 5, where
                         // λ = 2 yields two independent vectors, k is 3. If λ = 2 yields only one,
                         // k is 2.
