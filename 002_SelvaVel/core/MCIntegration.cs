@@ -48,7 +48,7 @@ namespace SelvaVel
     /// <summary>
     /// Numeric and symbolic integration of p.mcFct by p.variable from p.a to p.b.
     /// </summary>
-    public static class MCIntegration
+    public static partial class MCIntegration
     {
         public enum MCIntegrationReturnCode
         {

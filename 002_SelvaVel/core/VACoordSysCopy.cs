@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace SelvaVel
 {
     /// <summary>
@@ -21,6 +23,15 @@ namespace SelvaVel
             dest.isDraft = this.isDraft;
             dest.vaCoordSys = this.vaCoordSys;
             dest.vaCoordSysType = this.vaCoordSysType;
+            dest.basicCoordScalars = basicCoordScalars?.Select(x => x.getCopy()).ToArray();
+            dest.xyz_von_uvw = xyz_von_uvw?.Select(x => x.getCopy()).ToArray();
+            dest.h_uvw = h_uvw?.Select(x => x.getCopy()).ToArray();
+            dest.dVCh = dVCh == null ? null : new VADVCharacteristics { dV = dVCh.dV.getCopy() };
+            // the point and the unit vectors belong to the copy's system
+            dest.r = (VAPosVector)r?.getCopy();
+            if (dest.r != null) dest.r.vaCoordSys = dest;
+            dest.e_uvw = e_uvw?.Select(x => (VAFieldVector)x?.getCopy()).ToArray();
+            foreach (VAFieldVector e in (dest.e_uvw ?? new VAFieldVector[0]).Where(x => x != null)) e.vaCoordSys = dest;
         }
     }
 }

@@ -108,7 +108,22 @@ namespace SelvaVel
                     element = new VAElement(string.Empty);
                     break;
                 case VAElement_Type.COORD_SYS:
-                    element = new VACoordSys(string.Empty, VACoordSys.VACoordSys_Type.USER_DEFINED);
+                    element = new VACoordSys_UserDefined(string.Empty);
+                    break;
+                case VAElement_Type.SPACECURVE:
+                    element = new VASpaceCurve(string.Empty);
+                    break;
+                case VAElement_Type.SCALARFIELD:
+                    element = new VAScalarField(string.Empty);
+                    break;
+                case VAElement_Type.VECTORFIELD:
+                    element = new VAVectorField(string.Empty);
+                    break;
+                case VAElement_Type.POSITIONVECTOR:
+                    element = new VAPosVector(string.Empty);
+                    break;
+                case VAElement_Type.FIELDVECTOR:
+                    element = new VAFieldVector(string.Empty);
                     break;
                 default:
                     return null;

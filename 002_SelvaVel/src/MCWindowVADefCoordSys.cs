@@ -93,7 +93,7 @@ namespace SelvaVel
         /// <param name="pOFL">Function list</param>
         /// <param name="pOVAL">VA-List</param>
         /// <param name="name">Coordinate system name that is to be displayed</param>
-        public MCWindowVADefCoordSys(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, string name)
+        public MCWindowVADefCoordSys(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, string name = "")
         {
             this.InitializeComponent();
             //---

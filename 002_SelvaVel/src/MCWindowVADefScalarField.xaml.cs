@@ -58,7 +58,7 @@ namespace SelvaVel
 
         private Cursor orgCursor;
 
-        public MCWindowVADefScalarField(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, string name, VAScalarField vaSF = null)
+        public MCWindowVADefScalarField(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, string name = "", VAScalarField vaSF = null)
         {
             InitializeComponent();
 

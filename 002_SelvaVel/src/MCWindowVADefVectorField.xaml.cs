@@ -75,7 +75,7 @@ namespace SelvaVel {
         /// non-exclusive mode Apply and OK clear and refill all four lists, so they must be
         /// non-null there. name must also be non-null in that mode.
         /// </summary>
-        public MCWindowVADefVectorField(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, string name, VAVectorField vaVF = null) {
+        public MCWindowVADefVectorField(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, string name = "", VAVectorField vaVF = null) {
             InitializeComponent();
 
             // set icon
@@ -460,7 +460,7 @@ namespace SelvaVel {
                                 // afterwards.
                                 update_ComboBoxFieldName(name);
                             } else {
-                                throw new Exception("Das zu löschende Element [" + name + "] ist kein FeldVektor - und kann hier nicht gelöscht werden!");
+                                throw new Exception("Das zu löschende Element [" + name + "] ist kein Vektorfeld - und kann hier nicht gelöscht werden!");
                             }
                         }
                     }

@@ -266,7 +266,7 @@ namespace SelvaVel
                 string var_for_op = comboBox_grad_Om.SelectedItem?.ToString() ?? string.Empty;
                 // An empty selection matches no field, and the label is then cleared.
                 VAScalarField vaElem = (VAScalarField) localVAList.Find(x => ( (x.isScalarField()) && (string.Compare(x.name, var_for_op) == 0) ));
-                label_grad_Om_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.label : string.Empty);
+                label_grad_Om_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.name : string.Empty);
             }
             catch (Exception ex)
             {
@@ -281,7 +281,7 @@ namespace SelvaVel
             {
                 string var_for_op = comboBox_div_F.SelectedItem?.ToString() ?? string.Empty;
                 VAVectorField vaElem = (VAVectorField)localVAList.Find(x => ((x.isVectorField()) && (string.Compare(x.name, var_for_op) == 0)));
-                label_div_F_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.label : string.Empty);                
+                label_div_F_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.name : string.Empty);                
             }
             catch (Exception ex)
             {
@@ -296,7 +296,7 @@ namespace SelvaVel
             {
                 string var_for_op = comboBox_rot_F.SelectedItem?.ToString() ?? string.Empty;
                 VAVectorField vaElem = (VAVectorField)localVAList.Find(x => ((x.isVectorField()) && (string.Compare(x.name, var_for_op) == 0)));
-                label_rot_F_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.label : string.Empty);                
+                label_rot_F_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.name : string.Empty);                
             }
             catch (Exception ex)
             {
@@ -311,7 +311,7 @@ namespace SelvaVel
             {
                 string var_for_op = comboBox_lap_Om.SelectedItem?.ToString() ?? string.Empty;
                 VAScalarField vaElem = (VAScalarField)localVAList.Find(x => ((x.isScalarField()) && (string.Compare(x.name, var_for_op) == 0)));
-                label_lap_Om_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.label : string.Empty);                
+                label_lap_Om_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.name : string.Empty);                
             }
             catch (Exception ex)
             {
@@ -326,7 +326,7 @@ namespace SelvaVel
             {
                 string var_for_op = comboBox_lap_F.SelectedItem?.ToString() ?? string.Empty;
                 VAVectorField vaElem = (VAVectorField)localVAList.Find(x => ((x.isVectorField()) && (string.Compare(x.name, var_for_op) == 0)));
-                label_lap_F_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.label : string.Empty);                
+                label_lap_F_CoordSys.Content = (vaElem != null ? vaElem.vaCoordSys.name : string.Empty);                
             }
             catch (Exception ex)
             {
@@ -471,8 +471,8 @@ namespace SelvaVel
                 return (null);
 
             // beteiligten   Koordinatensystem registrieren !
-            mcObj.Om?.vaCoordSys.registerScalars(localScalarList, localMatList, localFctList);
-            mcObj.F?.vaCoordSys.registerScalars(localScalarList, localMatList, localFctList);
+            mcObj.Om?.vaCoordSys?.registerScalars(localScalarList, localMatList, localFctList);
+            mcObj.F?.vaCoordSys?.registerScalars(localScalarList, localMatList, localFctList);
 
             // Ziel oder Test ?
             mcObj.targetName = textBoxTarget.Text;

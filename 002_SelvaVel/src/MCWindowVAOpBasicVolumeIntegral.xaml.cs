@@ -807,21 +807,21 @@ namespace SelvaVel
             }
             if (mcObj.mcIntPara == null)
             {
-                validStr += "- Es sind keine Parameter u, v oder w der Fläche r(u,v,w) initialisiert.\r\n";
+                validStr += "- Es sind keine Parameter u, v oder w des Volumens r(u,v,w) initialisiert.\r\n";
             }
             else
             {
                 if (mcObj.mcIntPara[0]?.variable == null)
                 {
-                    validStr += "- Es ist kein Parameter u der Fläche r(u,v,w) ausgewählt.\r\n";
+                    validStr += "- Es ist kein Parameter u des Volumens r(u,v,w) ausgewählt.\r\n";
                 }
                 if (mcObj.mcIntPara[1]?.variable == null)
                 {
-                    validStr += "- Es ist kein Parameter v der Fläche r(u,v,w) ausgewählt.\r\n";
+                    validStr += "- Es ist kein Parameter v des Volumens r(u,v,w) ausgewählt.\r\n";
                 }
                 if (mcObj.mcIntPara[2]?.variable == null)
                 {
-                    validStr += "- Es ist kein Parameter w der Fläche r(u,v,w) ausgewählt.\r\n";
+                    validStr += "- Es ist kein Parameter w des Volumens r(u,v,w) ausgewählt.\r\n";
                 }
                 // The three pairwise name comparisons u=v, v=w and w=u together reject any
                 // repeated variable.
@@ -829,21 +829,21 @@ namespace SelvaVel
                 {
                     if (mcObj.mcIntPara[1]?.variable != null && (string.Compare(mcObj.mcIntPara[0].variable.name, mcObj.mcIntPara[1].variable.name) == 0))
                     {
-                        validStr += "- Es sind gleiche Parameter für u und v der Fläche r(u,v,w) ausgewählt (u=v).\r\n";
+                        validStr += "- Es sind gleiche Parameter für u und v des Volumens r(u,v,w) ausgewählt (u=v).\r\n";
                     }
                 }
                 if (mcObj.mcIntPara[1]?.variable != null)
                 {
                     if (mcObj.mcIntPara[2]?.variable != null && (string.Compare(mcObj.mcIntPara[1].variable.name, mcObj.mcIntPara[2].variable.name) == 0))
                     {
-                        validStr += "- Es sind gleiche Parameter für v und w der Fläche r(u,v,w) ausgewählt (v=w).\r\n";
+                        validStr += "- Es sind gleiche Parameter für v und w des Volumens r(u,v,w) ausgewählt (v=w).\r\n";
                     }
                 }
                 if (mcObj.mcIntPara[2]?.variable != null)
                 {
                     if (mcObj.mcIntPara[0]?.variable != null && (string.Compare(mcObj.mcIntPara[2].variable.name, mcObj.mcIntPara[0].variable.name) == 0))
                     {
-                        validStr += "- Es sind gleiche Parameter für w und u der Fläche r(u,v,w) ausgewählt (w=u).\r\n";
+                        validStr += "- Es sind gleiche Parameter für w und u des Volumens r(u,v,w) ausgewählt (w=u).\r\n";
                     }
                 }
                 //

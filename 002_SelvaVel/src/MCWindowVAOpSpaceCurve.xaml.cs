@@ -48,7 +48,7 @@ namespace SelvaVel
         /// The caller's lists are copied element by element. All edits happen on the local lists
         /// until Apply or OK writes them back.
         /// </summary>
-        public MCWindowVAOpSpaceCurve(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, String name)
+        public MCWindowVAOpSpaceCurve(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, String name = "")
         {
             InitializeComponent();
             Uri resourceLocater = new Uri("pack://application:,,,/MCAna_Icon09.png", UriKind.RelativeOrAbsolute);

@@ -148,6 +148,7 @@ namespace SelvaVel
             {
                 comboBoxVectorName.Items.Add(vaFieldVector.name);
                 comboBoxVectorName.IsEditable = false;
+                selectedPosVector = vaFieldVector;
 
                 buttonDeleteVector.IsEnabled = false;
                 buttonNewVector.IsEnabled = false;
@@ -389,7 +390,7 @@ namespace SelvaVel
                 else if ((vaVector.r_uvw.m == null) ||
                          (vaVector.r_uvw.rows != 3) ||
                          (vaVector.r_uvw.columns != 1))
-                    errStr = errStr + "- Der Ortsektor wurde fehlerhaft initialisiert!\r\n";
+                    errStr = errStr + "- Der Ortsvektor wurde fehlerhaft initialisiert!\r\n";
                 else if ((vaVector.r_uvw.m[0, 0] == null) ||
                          (vaVector.r_uvw.m[1, 0] == null) ||
                          (vaVector.r_uvw.m[2, 0] == null))
@@ -602,13 +603,11 @@ namespace SelvaVel
                     (vaFieldVector?.r_kart != null) && 
                     (vaFieldVector?.r_uvw != null))
                 {
-                    // Gets the caller's scalar, matrix and function lists but the local element
-                    // list.
                     MCWindowVADefPosVector mcDialogVector =
                                 new MCWindowVADefPosVector(
-                                    pOrgScalarList,
-                                    pOrgMatList,
-                                    pOrgFctList,
+                                    localScalarList,
+                                    localMatList,
+                                    localFctList,
                                     localVAList,
                                     string.Empty,
                                     vaFieldVector);

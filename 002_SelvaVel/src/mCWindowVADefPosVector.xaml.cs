@@ -48,7 +48,7 @@ namespace SelvaVel
         /// All edits work on copies of the caller's lists. The caller's lists change only in Apply
         /// or OK, so Cancel just drops the copies.
         /// </summary>
-        public MCWindowVADefPosVector(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, string name, VAPosVector vaPV = null)
+        public MCWindowVADefPosVector(List<MCScalar> pOSL, List<MCMat> pOML, List<MCFct> pOFL, List<VAElement> pOVAL, string name = "", VAPosVector vaPV = null)
         {
             InitializeComponent();
 
