@@ -88,6 +88,8 @@ namespace SelvaVel
             else
                 radioButton_Fdr.IsChecked = true;
             if (comboBox_rt.Items.Count > 0) comboBox_rt.SelectedIndex = 0;
+            // without a space curve t is the first scalar
+            if (comboBox_t.SelectedItem == null && comboBox_t.Items.Count > 0) comboBox_t.SelectedIndex = 0;
 
             labelEqualResult.Visibility = Visibility.Hidden;
             buttonViewResult.Visibility = Visibility.Hidden;
