@@ -489,11 +489,13 @@ namespace SelvaVel
 
 				if (this.openFileDialog1.ShowDialog() == true)
 				{
-					this.fPath = this.openFileDialog1.FileName;
+					// fPath names the file only once it has been read, so a failed read leaves no
+					// path that Save would overwrite.
+					this.fPath = null;
 					// OpenOrCreate creates an empty file if the chosen path does not exist. The
 					// Length check below then skips reading. CheckFileExists normally rules this
 					// case out.
-					FileStream fStream = new FileStream(this.fPath, FileMode.OpenOrCreate, FileAccess.Read);
+					FileStream fStream = new FileStream(this.openFileDialog1.FileName, FileMode.OpenOrCreate, FileAccess.Read);
 					binReader = new BinaryReader(fStream);
 
 					MCAnaModel ReadInModel = new MCAnaModel();
@@ -596,6 +598,7 @@ namespace SelvaVel
 									return;
 							}
 						}
+						this.fPath = this.openFileDialog1.FileName;
 						this.savedFlag = true;
 					}
 				}
@@ -799,12 +802,13 @@ namespace SelvaVel
 									break;
 
 								case SelvaVelFileFid.FID_MCANA_INPUT_RTB:
-									// Drops the current last input line, normally the empty line
-									// waiting for input, before the loaded lines are appended.
+									// Drops the current last input line if it is the empty line
+									// waiting for input (at most 2 characters, as in rtbIn_Drop),
+									// before the loaded lines are appended.
 									if (inList.ListItems.Count > 0)
 									{
 										ListItem lastListItem = inList.ListItems.LastListItem;
-										inList.ListItems.Remove(lastListItem);
+										if (new TextRange(lastListItem.ContentStart, lastListItem.ContentEnd).Text.Length <= 2) inList.ListItems.Remove(lastListItem);
 									}
 
 									if (!this.rtbIn_readFromFile(binReader))
@@ -2487,11 +2491,12 @@ namespace SelvaVel
 
 						if (tmpParagraph != null)
 						{
-							TextRange lastParagraph = new TextRange(inList.ListItems.LastListItem.ContentStart, inList.ListItems.LastListItem.ContentEnd);
+							ListItem lastListItem = inList.ListItems.LastListItem;
 							// A last line of at most 2 characters counts as the empty input line.
 							// It is replaced so the dropped text goes where the user would type
-							// next, and a fresh empty line follows it.
-							if (lastParagraph.Text.Length <= 2)
+							// next, and a fresh empty line follows it. The list is empty after
+							// opening a file without input lines.
+							if (lastListItem != null && new TextRange(lastListItem.ContentStart, lastListItem.ContentEnd).Text.Length <= 2)
 							{
 								inList.ListItems.Remove(inList.ListItems.LastListItem);
 							}
@@ -2744,7 +2749,7 @@ namespace SelvaVel
 				{
 					mcObjPassed.outMessage = e.Message;
 					// In symbolic mode a numeric failure is not final. The message is kept and the
-					// symbolic pass still runs. The result-is-null branches later fold that
+					// symbolic pass still runs. The MCUndef-result branches later fold that
 					// message into a warning.
 					if (!symbolicChecked)
                     {
@@ -2845,7 +2850,7 @@ namespace SelvaVel
 									mcObjPassed.rc = MCCalculationTaskEndReason.WARNING; //warning
 								}
 							}
-							else if (mcObjPassed.result == null)
+							else if (mcObjPassed.result.id == MCSymTab.MCExprId.MCUndef)
 							{
 								mcObjPassed.outMessage = "Es trat bei der numerischen Berechnung des originalen Ausdrucks eine Fehlermeldung auf:\r\n\n" + mcObjPassed.outMessage +
 									"\r\n\nJe nach Meldung sollte das bei dem soeben ermittelten symbolischen Ergebnis beachtet werden!";
@@ -2961,7 +2966,7 @@ namespace SelvaVel
 									}
 								}
 							}
-							else if (mcObjPassed.result == null)
+							else if (mcObjPassed.result.id == MCSymTab.MCExprId.MCUndef)
 							{
 								mcObjPassed.outMessage = "Es trat bei der numerischen Berechnung des originalen Ausdrucks eine Fehlermeldung auf:\r\n\n" + mcObjPassed.outMessage +
 																"\r\n\nJe nach Meldung sollte das bei dem soeben ermittelten symbolischen Ergebnis beachtet werden!";
@@ -3306,9 +3311,11 @@ namespace SelvaVel
 		private void rtbIn_KeyDown(object sender, KeyEventArgs e)
 		{
 			// Ctrl+Return inserts a new line without evaluating. Plain Return evaluates the
-			// current line first.
+			// current line first. Wired to PreviewKeyDown, as the RichTextBox takes Return before
+			// KeyDown; marked handled, so it adds no paragraph of its own.
 			if (e.Key == Key.Return && e.KeyboardDevice.Modifiers == ModifierKeys.Control)
 			{
+				e.Handled = true;
 				try
 				{
 					this.savedFlag = false;
@@ -3324,6 +3331,7 @@ namespace SelvaVel
 			}
 			else if (e.Key == Key.Return)
 			{
+				e.Handled = true;
                 if (!e.IsRepeat)
                 {
 					try
