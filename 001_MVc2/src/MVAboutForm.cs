@@ -21,14 +21,9 @@ namespace MVc2
                 Location = new System.Drawing.Point(12, 12),
                 AutoSize = true,
             });
-            this.AcceptButton = addButton("OK", 120, 3, new EventHandler(this.buttonOK_Click));
+            this.AcceptButton = addButton("OK", 120, 3, new EventHandler(this.buttonClose_Click));
             this.ClientSize = new System.Drawing.Size(227, 120);
             this.Text = "Über MVc2";
-        }
-
-        private void buttonOK_Click(object sender, EventArgs e)
-        {
-            Close();
         }
     }
 }

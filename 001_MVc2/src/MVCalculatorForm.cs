@@ -71,10 +71,5 @@ namespace MVc2
         {
             showError(calculate());
         }
-
-        private void buttonClose_Click(object sender, EventArgs e)
-        {
-            Close();
-        }
     }
 }

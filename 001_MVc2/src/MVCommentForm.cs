@@ -29,7 +29,7 @@ namespace MVc2
             this.checkBoxOpenAtLoad = new CheckBox { Text = "beim Öffnen und Laden anzeigen", Location = new System.Drawing.Point(12, top(10)), AutoSize = true };
             this.Controls.Add(this.checkBoxOpenAtLoad);
             addButton("OK", 277, 11, new EventHandler(this.buttonOK_Click));
-            this.CancelButton = addButton("Abbrechen", 377, 11, new EventHandler(this.buttonCancel_Click));
+            this.CancelButton = addButton("Abbrechen", 377, 11, new EventHandler(this.buttonClose_Click));
             this.ClientSize = new System.Drawing.Size(484, 335);
             this.Text = "Kommentare und Notizen";
         }
@@ -39,11 +39,6 @@ namespace MVc2
             changed = (mvComment.text != textBoxText.Text) || (mvComment.openCommentDialogAtLoad != checkBoxOpenAtLoad.Checked);
             mvComment.text = textBoxText.Text;
             mvComment.openCommentDialogAtLoad = checkBoxOpenAtLoad.Checked;
-            Close();
-        }
-
-        private void buttonCancel_Click(object sender, EventArgs e)
-        {
             Close();
         }
     }

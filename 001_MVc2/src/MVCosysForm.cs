@@ -75,7 +75,7 @@ namespace MVc2
             addButton("Laden", 570, 10, new EventHandler(this.buttonLoad_Click));
             addButton("Löschen", 570, 11, new EventHandler(this.buttonDelete_Click));
             this.AcceptButton = addButton("OK", 465, 13, new EventHandler(this.buttonOK_Click));
-            this.CancelButton = addButton("Abbrechen", 570, 13, new EventHandler(this.buttonCancel_Click));
+            this.CancelButton = addButton("Abbrechen", 570, 13, new EventHandler(this.buttonClose_Click));
             this.ClientSize = new System.Drawing.Size(677, 385);
             this.Text = "Koordinatensystem";
         }
@@ -196,11 +196,6 @@ namespace MVc2
                 Close();
             }
             showError(error);
-        }
-
-        private void buttonCancel_Click(object sender, EventArgs e)
-        {
-            Close();
         }
     }
 }

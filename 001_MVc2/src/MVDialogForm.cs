@@ -109,6 +109,14 @@ namespace MVc2
         }
 
         /// <summary>
+        /// Closes the dialog (Schließen, Abbrechen, OK of the about box); the result follows changed.
+        /// </summary>
+        protected void buttonClose_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        /// <summary>
         /// Shows why the fields were refused; null means nothing was refused.
         /// </summary>
         protected static void showError(string message)

@@ -136,11 +136,6 @@ namespace MVc2
             fillList(-1);
         }
 
-        private void buttonClose_Click(object sender, EventArgs e)
-        {
-            Close();
-        }
-
         /// <summary>
         /// Expressions use names ignoring case, so a name must not be empty and must differ,
         /// ignoring case, from the name of every other entry of the given lists.
