@@ -76,7 +76,7 @@ namespace MVc2
 
             for (double t = start; t <= last && n <= MVGRID_COUNT_STOP; n++)
             {
-                t = t + (log ? (dB ? t * (Math.Sqrt(10.0) - 1.0) : Math.Pow(10.0, Math.Floor(Math.Log10(t * (1.0 + 1E-4))))) : delta);
+                t = t + (log ? (dB ? t * MVMainForm.MVLOG10DB : Math.Pow(10.0, Math.Floor(Math.Log10(t * (1.0 + 1E-4))))) : delta);
             }
             return n;
         }

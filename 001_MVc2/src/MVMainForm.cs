@@ -110,7 +110,7 @@ namespace MVc2
         private const float MVLEGEND_MAX_CIRCLES_WIDTH = 2.0f;
 
         //// for calculation of dB-meter:
-        private const double MVLOG10DB = 2.16227766;
+        public const double MVLOG10DB = 2.16227766;
 
         /// <summary>
         /// Upper limit on the number of grid lines. Above it, neither the grid nor the tick marks
