@@ -2,7 +2,7 @@
 # Builds every project of both parts and runs both test suites; ends with one line "N passed, N failed".
 set -o pipefail
 cd "$(dirname "$0")"
-export MONO_IOMAP=all DOTNET_CLI_UI_LANGUAGE=en
+export DOTNET_CLI_UI_LANGUAGE=en
 fail_build=0
 for p in 001_MVc2/MVc2.csproj tests/MVc2.Tests/MVc2.Tests.csproj \
          002_SelvaVel/core/SelvaVel.Core.csproj 002_SelvaVel/SelvaVel.csproj tests/SelvaVel.Tests/SelvaVel.Tests.csproj; do
