@@ -15,24 +15,24 @@ namespace MVc2.Tests
     {
         private const BindingFlags ALL = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
 
-        public static T get<T>(object o, string name)
+        private static FieldInfo field(object o, string name)
         {
             for (Type t = o.GetType(); t != null; t = t.BaseType)
             {
                 FieldInfo f = t.GetField(name, ALL);
-                if (f != null) return (T)f.GetValue(o);
+                if (f != null) return f;
             }
             throw new MissingFieldException(name);
         }
 
+        public static T get<T>(object o, string name)
+        {
+            return (T)field(o, name).GetValue(o);
+        }
+
         public static void set(object o, string name, object value)
         {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, ALL);
-                if (f != null) { f.SetValue(o, value); return; }
-            }
-            throw new MissingFieldException(name);
+            field(o, name).SetValue(o, value);
         }
 
         public static object call(object o, string name, params object[] args)
