@@ -68,6 +68,12 @@ namespace SelvaVel
                 this.H = MCExprNode.mul(MCExprNode.mul(h[0], h[1]), h[2]);
             }
 
+            /// <summary>
+            /// The evaluator for the values beside the expressions; a numeric result is evaluated
+            /// once, from its expressions, at the end.
+            /// </summary>
+            private MCExpressionEval valueEval => numeric ? null : eval;
+
             public MCExprNode scalar(MCScalar s) { return VASymbolic.node(s.getStringValue(MCOptions.MCPrecision.HIGH), simp); }
             public MCExprNode d(MCExprNode n, int i) { return der.derive(n, cs.u[i]); }
             public MCExprNode quotient(MCExprNode a, MCExprNode b) { return VASymbolic.simplify(MCExprNode.div(a, b)); }
@@ -91,15 +97,15 @@ namespace SelvaVel
 
             public VAScalarField scalarField(MCExprNode n)
             {
-                MCScalar s = VASymbolic.toScalar("ScalarField", n, eval);
+                MCScalar s = VASymbolic.toScalar("ScalarField", n, valueEval);
                 if (numeric) s = new MCScalar("ScalarField", eval.eval(s.str_value, 0).mcScalar);
                 return new VAScalarField(string.Empty, s, cs);
             }
             public VAVectorField vectorField(MCExprNode[] v)
             {
                 VAVectorField f = new VAVectorField(string.Empty, cs);
-                f.v_uvw = VASymbolic.toMat("v_uvw", new[] { "vu", "vv", "vw" }, v, eval);
-                f.v_kart = VAVectorField.toKartesian(f.v_uvw, cs, null, simp, eval);
+                f.v_uvw = VASymbolic.toMat("v_uvw", new[] { "vu", "vv", "vw" }, v, valueEval);
+                f.v_kart = VAVectorField.toKartesian(f.v_uvw, cs, null, simp, valueEval);
                 if (numeric)
                 {
                     f.v_uvw = valuesOnly(f.v_uvw);
