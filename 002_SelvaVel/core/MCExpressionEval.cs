@@ -80,20 +80,12 @@ namespace SelvaVel
 
         /// <summary>
         /// True if fctStr refers to name, directly or through the definitions of the scalars,
-        /// matrices and functions it uses.
+        /// matrices and functions it uses. The element called name is not read, so a matrix
+        /// checks each of its cells without going through all of them again.
         /// </summary>
         public bool checkForEndlessLoop(string fctStr, string name)
         {
-            Dictionary<string, HashSet<string>> deps = MCVarious.getDependencies(mcScalarList, mcMatList, mcFctList);
-            Stack<string> open = new Stack<string>(MCVarious.getIdentifiers(fctStr));
-            HashSet<string> visited = new HashSet<string>();
-            while (open.Count > 0)
-            {
-                string n = open.Pop();
-                if (string.CompareOrdinal(n, name) == 0) return true;
-                if (visited.Add(n) && deps.TryGetValue(n, out HashSet<string> d)) foreach (string x in d) open.Push(x);
-            }
-            return false;
+            return MCVarious.isCyclicWith(mcScalarList, mcMatList, mcFctList, name, new List<MCScalar>(), new List<MCMat>(), new List<MCFct> { new MCFct(name, fctStr) });
         }
 
         /// <summary>

@@ -93,10 +93,7 @@ namespace SelvaVel
                 showMessage("Syntaxfehler in der Definition von [" + name + "]:\r\n\n" + syntaxError);
                 return false;
             }
-            Predicate<string> other = x => string.CompareOrdinal(x, name) != 0;
-            Dictionary<string, HashSet<string>> deps = getDependencies(
-                sl.Where(x => other(x.name)).Concat(itemS).ToList(), ml.Where(x => other(x.name)).Concat(itemM).ToList(), fl.Where(x => other(x.name)).Concat(itemF).ToList());
-            if (isCyclic(deps, name))
+            if (isCyclicWith(sl, ml, fl, name, itemS, itemM, itemF))
             {
                 showMessage("Die Definition von [" + name + "] ist rekursiv: [" + name + "] hängt über seine Definition von sich selbst ab!");
                 return false;
@@ -187,6 +184,17 @@ namespace SelvaVel
             ml.ForEach(m => addScalars(m.name, m.m.Cast<MCScalar>()));
             fl.ForEach(f => deps[f.name].UnionWith(getIdentifiers(f.fctStr).Where(deps.ContainsKey)));
             return deps;
+        }
+        /// <summary>
+        /// True if name depends on itself once the items take the place of the elements of that
+        /// name; those elements are not read.
+        /// </summary>
+        internal static bool isCyclicWith(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl, string name,
+            List<MCScalar> itemS, List<MCMat> itemM, List<MCFct> itemF)
+        {
+            Predicate<string> other = x => string.CompareOrdinal(x, name) != 0;
+            return isCyclic(getDependencies(sl.Where(x => other(x.name)).Concat(itemS).ToList(), ml.Where(x => other(x.name)).Concat(itemM).ToList(),
+                fl.Where(x => other(x.name)).Concat(itemF).ToList()), name);
         }
         /// <summary>
         /// True if name depends on itself.
