@@ -49,6 +49,13 @@ namespace SelvaVel
 
         internal static MCSymTab toSymTab(MCExprValue<Complex> v)
         {
+            return toSymTab(v, toScalar);
+        }
+        /// <summary>
+        /// A scalar or matrix result, each value made a scalar by toScalar.
+        /// </summary>
+        internal static MCSymTab toSymTab<T>(MCExprValue<T> v, Func<T, MCScalar> toScalar)
+        {
             MCSymTab r = new MCSymTab(string.Empty);
             if (v.isMatrix)
             {

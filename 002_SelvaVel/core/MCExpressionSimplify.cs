@@ -15,20 +15,8 @@ namespace SelvaVel
 
         public MCSymTab simplify(string s, int depth = 0)
         {
-            MCExprValue<MCExprNode> v = new MCExprSymbolicEngine(this).walk(prepareForProcessing(s), depth);
-            MCSymTab r = new MCSymTab(string.Empty);
-            if (v.isMatrix)
-            {
-                r.id = MCSymTab.MCExprId.MCMatrix;
-                r.mcMat = new MCMat(string.Empty, v.m.GetLength(0), v.m.GetLength(1));
-                for (int i = 0; i < r.mcMat.rows; i++) for (int k = 0; k < r.mcMat.columns; k++) r.mcMat.m[i, k] = toScalar(v.m[i, k]);
-            }
-            else
-            {
-                r.id = MCSymTab.MCExprId.MCScalar;
-                r.mcScalar = toScalar(v.s);
-                r.simplified_Str = r.mcScalar.str_value;
-            }
+            MCSymTab r = toSymTab(new MCExprSymbolicEngine(this).walk(prepareForProcessing(s), depth), toScalar);
+            if (r.isScalar()) r.simplified_Str = r.mcScalar.str_value;
             return r;
         }
         public MCSymTab simplify(MCFct f, int depth = 0)
