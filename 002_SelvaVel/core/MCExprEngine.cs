@@ -298,13 +298,13 @@ namespace SelvaVel
         protected override MCExprValue<Complex> scalar(MCScalar s, int depth)
         {
             if (s.scalarType == MCScalar.MCScalarType.DRAFT) throw new Exception("Der Skalar [" + s.name + "] ist ein Entwurf und hat keinen Wert!");
-            return new MCExprValue<Complex>(s.isComplex() ? s.z_value : s.d_value);
+            return new MCExprValue<Complex>(s.getComplexValue());
         }
         protected override MCExprValue<Complex> matrix(MCMat m, int depth)
         {
             if (m.getMatrixType() == MCMat.MCMatValueType.DRAFT) throw new Exception("Die Matrix [" + m.name + "] ist ein Entwurf und hat keine Werte!");
             Complex[,] r = new Complex[m.rows, m.columns];
-            for (int i = 0; i < m.rows; i++) for (int k = 0; k < m.columns; k++) r[i, k] = m.m[i, k].isComplex() ? m.m[i, k].z_value : m.m[i, k].d_value;
+            for (int i = 0; i < m.rows; i++) for (int k = 0; k < m.columns; k++) r[i, k] = m.m[i, k].getComplexValue();
             return new MCExprValue<Complex>(r);
         }
         protected override MCExprValue<Complex> constant(string name)
@@ -426,7 +426,7 @@ namespace SelvaVel
         protected override MCExprValue<MCExprNode> scalar(MCScalar s, int depth)
         {
             if (s.scalarType == MCScalar.MCScalarType.DRAFT) return walk(parse(s.str_value), null, depth + 1);
-            return new MCExprValue<MCExprNode>(s.substituteFlag ? new MCExprNum(s.isComplex() ? s.z_value : s.d_value) : new MCExprSym(s.name));
+            return new MCExprValue<MCExprNode>(s.substituteFlag ? new MCExprNum(s.getComplexValue()) : new MCExprSym(s.name));
         }
         protected override MCExprValue<MCExprNode> matrix(MCMat m, int depth)
         {
@@ -436,7 +436,7 @@ namespace SelvaVel
                 for (int k = 0; k < m.columns; k++)
                 {
                     MCScalar x = m.m[i, k];
-                    r[i, k] = x.scalarType == MCScalar.MCScalarType.DRAFT ? walk(parse(x.str_value), null, depth + 1).s : new MCExprNum(x.isComplex() ? x.z_value : x.d_value);
+                    r[i, k] = x.scalarType == MCScalar.MCScalarType.DRAFT ? walk(parse(x.str_value), null, depth + 1).s : new MCExprNum(x.getComplexValue());
                 }
             }
             return new MCExprValue<MCExprNode>(r);
