@@ -383,6 +383,17 @@ namespace SelvaVel
         private MCExprNode parseNumber()
         {
             int start = pos;
+            pos = numberEnd(text, pos);
+            string s = text.Substring(start, pos - start);
+            if (!double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) throw error("Ungültige Zahl [" + s + "]");
+            return new MCExprNum(d);
+        }
+        /// <summary>
+        /// The end of the number that starts at pos: digits and points, then an exponent such as
+        /// "e-3" if one follows.
+        /// </summary>
+        internal static int numberEnd(string text, int pos)
+        {
             while (pos < text.Length && (char.IsDigit(text[pos]) || text[pos] == '.')) pos++;
             int e = pos + 1;
             if (e < text.Length && (text[e] == '+' || text[e] == '-')) e++;
@@ -390,9 +401,7 @@ namespace SelvaVel
             {
                 for (pos = e; pos < text.Length && char.IsDigit(text[pos]); pos++) ;
             }
-            string s = text.Substring(start, pos - start);
-            if (!double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) throw error("Ungültige Zahl [" + s + "]");
-            return new MCExprNum(d);
+            return pos;
         }
     }
 }

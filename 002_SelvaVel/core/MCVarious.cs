@@ -117,16 +117,7 @@ namespace SelvaVel
             int i = 0;
             while (i < text.Length)
             {
-                if (char.IsDigit(text[i]) || (text[i] == '.' && i + 1 < text.Length && char.IsDigit(text[i + 1])))
-                {
-                    while (i < text.Length && (char.IsDigit(text[i]) || text[i] == '.')) i++;
-                    int e = i + 1;
-                    if (e < text.Length && (text[e] == '+' || text[e] == '-')) e++;
-                    if (i < text.Length && (text[i] == 'e' || text[i] == 'E') && e < text.Length && char.IsDigit(text[e]))
-                    {
-                        for (i = e; i < text.Length && char.IsDigit(text[i]); i++) ;
-                    }
-                }
+                if (char.IsDigit(text[i]) || (text[i] == '.' && i + 1 < text.Length && char.IsDigit(text[i + 1]))) i = MCExprParser.numberEnd(text, i);
                 else if (char.IsLetter(text[i]) || text[i] == '_')
                 {
                     int start = i;
