@@ -34,24 +34,16 @@ namespace SelvaVel
         }
 
         /// <summary>
-        /// A name starts with a letter or '_', goes on with letters, digits or '_' and has at most
-        /// 24 characters. errMsg gets the reason of a refusal.
+        /// A name is a user symbol (MCExpression.isValidName; names of the language are allowed, as
+        /// datasets have a name space of their own) of at most 24 characters. errMsg gets the
+        /// reason of a refusal.
         /// </summary>
         public static bool isValidName(string name, ref string errMsg)
         {
-            if (string.IsNullOrEmpty(name))
-            {
-                errMsg += "- Es wurde kein Bezeichner angegeben!\r\n";
-                return false;
-            }
+            if (MCExpression.isValidName(name, ref errMsg, null, 0) != MCOptions.MCCheckIdentifierError.NONE) return false;
             if (name.Length > Const_maxNameLength)
             {
                 errMsg += "- Der Bezeichner ist länger als " + Const_maxNameLength + " Zeichen!\r\n";
-                return false;
-            }
-            if (!MCVarious.isIdentifier(name))
-            {
-                errMsg += "- Der Bezeichner muss mit einem Buchstaben oder '_' beginnen und darf nur Buchstaben, Ziffern und '_' enthalten!\r\n";
                 return false;
             }
             return true;

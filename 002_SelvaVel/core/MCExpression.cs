@@ -190,8 +190,7 @@ namespace SelvaVel
                 errStr += "- Es wurde kein Bezeichner angegeben!\r\n";
                 return MCOptions.MCCheckIdentifierError.EMPTY;
             }
-            Match m = rxUserSymbol.Match(name);
-            if (!m.Success || m.Length != name.Length)
+            if (!isIdentifier(name))
             {
                 errStr += "- Der Bezeichner [" + name + "] muss mit einem Buchstaben oder '_' beginnen und darf nur Buchstaben, Ziffern und '_' enthalten!\r\n";
                 return MCOptions.MCCheckIdentifierError.INVALID_CHARACTERS;
@@ -202,6 +201,14 @@ namespace SelvaVel
                 return MCOptions.MCCheckIdentifierError.RESERVED_NAME;
             }
             return MCOptions.MCCheckIdentifierError.NONE;
+        }
+        /// <summary>
+        /// True if name is one user symbol (rxUserSymbol) and nothing else.
+        /// </summary>
+        internal static bool isIdentifier(string name)
+        {
+            Match m = rxUserSymbol.Match(name ?? string.Empty);
+            return m.Success && m.Length == name.Length;
         }
         #endregion names
     }

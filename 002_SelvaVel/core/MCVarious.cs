@@ -82,7 +82,7 @@ namespace SelvaVel
         private static bool validationCheck(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl, string name,
             List<MCScalar> itemS, List<MCMat> itemM, List<MCFct> itemF)
         {
-            if (!isIdentifier(name))
+            if (!MCExpression.isIdentifier(name))
             {
                 showMessage("Der Bezeichner [" + name + "] ist ungültig! Er muss mit einem Buchstaben oder '_' beginnen und darf nur Buchstaben, Ziffern und '_' enthalten.");
                 return false;
@@ -127,11 +127,6 @@ namespace SelvaVel
                 else i++;
             }
             return spans;
-        }
-        internal static bool isIdentifier(string name)
-        {
-            List<(int start, int length)> spans = getIdentifierSpans(name ?? string.Empty);
-            return spans.Count == 1 && spans[0].length == name.Length;
         }
         internal static IEnumerable<string> getIdentifiers(string text)
         {
