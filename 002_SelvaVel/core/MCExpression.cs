@@ -80,9 +80,7 @@ namespace SelvaVel
 
         protected MCExpression(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl)
         {
-            this.mcScalarList = sl ?? new List<MCScalar>();
-            this.mcMatList = ml ?? new List<MCMat>();
-            this.mcFctList = fl ?? new List<MCFct>();
+            fillSymbolList(sl, ml, fl);
         }
         protected MCExpression(MCExpression other) : this(other.mcScalarList, other.mcMatList, other.mcFctList) { }
 

@@ -7,6 +7,15 @@ namespace SelvaVel
     public partial class MCExpression
     {
         /// <summary>
+        /// The lists the names are resolved against from now on (null means empty).
+        /// </summary>
+        public void fillSymbolList(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl)
+        {
+            this.mcScalarList = sl ?? new List<MCScalar>();
+            this.mcMatList = ml ?? new List<MCMat>();
+            this.mcFctList = fl ?? new List<MCFct>();
+        }
+        /// <summary>
         /// s without the parentheses that enclose all of it: "((x+1))" gives "x+1", "(x)*(y)" stays.
         /// </summary>
         public static string deBraceExpression(string s)
@@ -29,15 +38,6 @@ namespace SelvaVel
 
     public partial class MCExpressionEval
     {
-        /// <summary>
-        /// The lists the names are resolved against from now on.
-        /// </summary>
-        public void fillSymbolList(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl)
-        {
-            this.mcScalarList = sl ?? new List<MCScalar>();
-            this.mcMatList = ml ?? new List<MCMat>();
-            this.mcFctList = fl ?? new List<MCFct>();
-        }
         /// <summary>
         /// Puts replacement in the place of the scalar named like inList, so the evaluation reads
         /// replacement's value under that name; the same call with both swapped undoes it.
