@@ -88,7 +88,7 @@ namespace SelvaVel
         /// </summary>
         public bool isSymbolic()
         {
-            return !string.IsNullOrEmpty(str_value) && !double.TryParse(str_value, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+            return !string.IsNullOrEmpty(str_value) && !MCExpression.isSingleNumber(str_value, out _);
         }
 
         internal Complex getComplexValue()
