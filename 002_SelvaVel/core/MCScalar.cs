@@ -88,10 +88,10 @@ namespace SelvaVel
         /// </summary>
         public bool isSymbolic()
         {
-            return !string.IsNullOrEmpty(str_value) && !double.TryParse(str_value, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+            return !string.IsNullOrEmpty(str_value) && !MCExpression.isSingleNumber(str_value, out _);
         }
 
-        private Complex getComplexValue()
+        internal Complex getComplexValue()
         {
             return isComplex() ? z_value : new Complex(d_value, 0.0);
         }

@@ -82,7 +82,7 @@ namespace SelvaVel
         private static bool validationCheck(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl, string name,
             List<MCScalar> itemS, List<MCMat> itemM, List<MCFct> itemF)
         {
-            if (!isIdentifier(name))
+            if (!MCExpression.isIdentifier(name))
             {
                 showMessage("Der Bezeichner [" + name + "] ist ungültig! Er muss mit einem Buchstaben oder '_' beginnen und darf nur Buchstaben, Ziffern und '_' enthalten.");
                 return false;
@@ -93,10 +93,7 @@ namespace SelvaVel
                 showMessage("Syntaxfehler in der Definition von [" + name + "]:\r\n\n" + syntaxError);
                 return false;
             }
-            Predicate<string> other = x => string.CompareOrdinal(x, name) != 0;
-            Dictionary<string, HashSet<string>> deps = getDependencies(
-                sl.Where(x => other(x.name)).Concat(itemS).ToList(), ml.Where(x => other(x.name)).Concat(itemM).ToList(), fl.Where(x => other(x.name)).Concat(itemF).ToList());
-            if (isCyclic(deps, name))
+            if (isCyclicWith(sl, ml, fl, name, itemS, itemM, itemF))
             {
                 showMessage("Die Definition von [" + name + "] ist rekursiv: [" + name + "] hängt über seine Definition von sich selbst ab!");
                 return false;
@@ -120,16 +117,7 @@ namespace SelvaVel
             int i = 0;
             while (i < text.Length)
             {
-                if (char.IsDigit(text[i]) || (text[i] == '.' && i + 1 < text.Length && char.IsDigit(text[i + 1])))
-                {
-                    while (i < text.Length && (char.IsDigit(text[i]) || text[i] == '.')) i++;
-                    int e = i + 1;
-                    if (e < text.Length && (text[e] == '+' || text[e] == '-')) e++;
-                    if (i < text.Length && (text[i] == 'e' || text[i] == 'E') && e < text.Length && char.IsDigit(text[e]))
-                    {
-                        for (i = e; i < text.Length && char.IsDigit(text[i]); i++) ;
-                    }
-                }
+                if (char.IsDigit(text[i]) || (text[i] == '.' && i + 1 < text.Length && char.IsDigit(text[i + 1]))) i = MCExprParser.numberEnd(text, i);
                 else if (char.IsLetter(text[i]) || text[i] == '_')
                 {
                     int start = i;
@@ -139,11 +127,6 @@ namespace SelvaVel
                 else i++;
             }
             return spans;
-        }
-        internal static bool isIdentifier(string name)
-        {
-            List<(int start, int length)> spans = getIdentifierSpans(name ?? string.Empty);
-            return spans.Count == 1 && spans[0].length == name.Length;
         }
         internal static IEnumerable<string> getIdentifiers(string text)
         {
@@ -187,6 +170,17 @@ namespace SelvaVel
             ml.ForEach(m => addScalars(m.name, m.m.Cast<MCScalar>()));
             fl.ForEach(f => deps[f.name].UnionWith(getIdentifiers(f.fctStr).Where(deps.ContainsKey)));
             return deps;
+        }
+        /// <summary>
+        /// True if name depends on itself once the items take the place of the elements of that
+        /// name; those elements are not read.
+        /// </summary>
+        internal static bool isCyclicWith(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl, string name,
+            List<MCScalar> itemS, List<MCMat> itemM, List<MCFct> itemF)
+        {
+            Predicate<string> other = x => string.CompareOrdinal(x, name) != 0;
+            return isCyclic(getDependencies(sl.Where(x => other(x.name)).Concat(itemS).ToList(), ml.Where(x => other(x.name)).Concat(itemM).ToList(),
+                fl.Where(x => other(x.name)).Concat(itemF).ToList()), name);
         }
         /// <summary>
         /// True if name depends on itself.
