@@ -206,7 +206,7 @@ namespace SelvaVel
         /// and Gauss-Jordan (eliminating above the pivot too); then back substitution. null if a
         /// pivot is within tol.
         /// </summary>
-        private static Complex[,] gauss(Complex[,] a0, Complex[,] b0, bool pivoting, bool jordan, double tol)
+        internal static Complex[,] gauss(Complex[,] a0, Complex[,] b0, bool pivoting, bool jordan, double tol)
         {
             Complex[,] a = (Complex[,])a0.Clone(), b = (Complex[,])b0.Clone();
             int n = a.GetLength(0), k = b.GetLength(1);

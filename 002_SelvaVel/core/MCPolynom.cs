@@ -397,30 +397,19 @@ namespace SelvaVel
             return true;
         }
         /// <summary>
-        /// The coefficients x with sum x[j]*columns[j] = rhs (Gauss with column pivot).
+        /// The coefficients x with sum x[j]*columns[j] = rhs (Gauss-Jordan with column pivot).
         /// </summary>
         private static double[] solve(List<double[]> columns, double[] rhs)
         {
             int n = columns.Count;
-            double[,] a = new double[n, n + 1];
+            Complex[,] a = new Complex[n, n], b = new Complex[n, 1];
             for (int r = 0; r < n; r++)
             {
                 for (int c = 0; c < n; c++) a[r, c] = r < columns[c].Length ? columns[c][r] : 0;
-                a[r, n] = r < rhs.Length ? rhs[r] : 0;
+                b[r, 0] = r < rhs.Length ? rhs[r] : 0;
             }
-            for (int k = 0; k < n; k++)
-            {
-                int p = Enumerable.Range(k, n - k).OrderByDescending(r => Math.Abs(a[r, k])).First();
-                for (int c = 0; c <= n; c++) (a[p, c], a[k, c]) = (a[k, c], a[p, c]);
-                if (a[k, k] == 0) throw new Exception("Die Partialbrüche konnten nicht bestimmt werden!");
-                for (int r = 0; r < n; r++)
-                {
-                    if (r == k) continue;
-                    double f = a[r, k] / a[k, k];
-                    for (int c = k; c <= n; c++) a[r, c] -= f * a[k, c];
-                }
-            }
-            return Enumerable.Range(0, n).Select(r => a[r, n] / a[r, r]).ToArray();
+            Complex[,] x = MCMat.gauss(a, b, true, true, 0) ?? throw new Exception("Die Partialbrüche konnten nicht bestimmt werden!");
+            return Enumerable.Range(0, n).Select(r => x[r, 0].Real).ToArray();
         }
     }
 }
