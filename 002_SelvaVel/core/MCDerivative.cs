@@ -78,7 +78,7 @@ namespace SelvaVel
             {
                 MCSymTab r = eval.eval(p.mcFct.fctStr, 0);
                 if (!r.isScalar()) throw new Exception("Die Funktion liefert keinen Skalar!");
-                return new[] { value(r.mcScalar) };
+                return new[] { r.mcScalar.getComplexValue() };
             });
             result = MCExpressionEval.toScalar(d[0]);
             return MCDerivativeReturnCode.NO_ERROR;
@@ -89,13 +89,11 @@ namespace SelvaVel
         /// </summary>
         public static MCDerivativeReturnCode doNumericDerivativeCalculation(MCExpressionEval eval, MCNumericDerivativeParameters p, out MCMat result)
         {
-            Complex[] d = derive(eval, p, () => eval.eval(p.mcMat, 0).mcMat.m.Cast<MCScalar>().Select(value).ToArray());
+            Complex[] d = derive(eval, p, () => eval.eval(p.mcMat, 0).mcMat.m.Cast<MCScalar>().Select(s => s.getComplexValue()).ToArray());
             result = new MCMat(string.Empty, p.mcMat.rows, p.mcMat.columns, p.mcMat.is3dVector);
             for (int i = 0; i < result.rows; i++) for (int k = 0; k < result.columns; k++) result.m[i, k] = MCExpressionEval.toScalar(d[i * result.columns + k]);
             return MCDerivativeReturnCode.NO_ERROR;
         }
-
-        private static Complex value(MCScalar s) { return s.isComplex() ? s.z_value : s.d_value; }
 
         private static Complex[] derive(MCExpressionEval eval, MCNumericDerivativeParameters p, Func<Complex[]> f)
         {

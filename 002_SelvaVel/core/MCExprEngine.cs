@@ -240,7 +240,7 @@ namespace SelvaVel
             return new MCExprValue<T>(r);
         }
 
-        protected static T[,] minor(T[,] a, int row, int col)
+        internal static T[,] minor(T[,] a, int row, int col)
         {
             int n = a.GetLength(0);
             T[,] r = new T[n - 1, n - 1];

@@ -176,7 +176,7 @@ namespace SelvaVel
         {
             if (!A.isQuadratic()) return MCMatError.ERROR_UNKNOWN_METHOD;
             int n = A.rows;
-            Complex[,] a = values(A), rref = echelon(shifted(a, value(lambda)), tol * Math.Max(1, norm(a)), out List<int> pivots);
+            Complex[,] a = values(A), rref = echelon(shifted(a, lambda.getComplexValue()), tol * Math.Max(1, norm(a)), out List<int> pivots);
             List<int> free = Enumerable.Range(0, n).Except(pivots).ToList();
             if (free.Count == 0) return MCMatError.ERROR_IN_EIGENVALUEPROBLEM;
             Complex[,] v = new Complex[n, free.Count];
@@ -197,7 +197,7 @@ namespace SelvaVel
         {
             if (!A.isQuadratic()) return MCMatError.ERROR_UNKNOWN_METHOD;
             int n = A.rows;
-            Complex[,] a = values(A), m = shifted(a, value(lambda));
+            Complex[,] a = values(A), m = shifted(a, lambda.getComplexValue());
             tol *= Math.Max(1, norm(a));
             echelon(m, tol, out List<int> pivots);
             if (pivots.Count == n) return MCMatError.ERROR_IN_EIGENVALUEPROBLEM;
@@ -214,10 +214,9 @@ namespace SelvaVel
         private static MCMatError setEigenvectors(Complex[,] a, MCScalar lambda, MCMat V, Complex[,] v)
         {
             double size = v.Cast<Complex>().Max(Complex.Abs);
-            if (mul(shifted(a, value(lambda)), v).Cast<Complex>().Any(x => Complex.Abs(x) > Const_checkTolerance * Math.Max(1, norm(a)) * size)) return MCMatError.ERROR_RESULT_APPARENTLY_FALSE;
+            if (mul(shifted(a, lambda.getComplexValue()), v).Cast<Complex>().Any(x => Complex.Abs(x) > Const_checkTolerance * Math.Max(1, norm(a)) * size)) return MCMatError.ERROR_RESULT_APPARENTLY_FALSE;
             return setMat(V, v);
         }
-        private static Complex value(MCScalar s) { return s.isComplex() ? s.z_value : s.d_value; }
 
         /// <summary>
         /// True if every element is within tol.
@@ -237,7 +236,7 @@ namespace SelvaVel
             for (int k = 0; k < all.Count; k++)
             {
                 double length = Math.Sqrt(all[k].m.Cast<MCScalar>().Sum(x => MCScalar.abs(x) * MCScalar.abs(x)));
-                for (int i = 0; i < v.rows; i++) a[i, k] = value(all[k].m[i, 0]) / (length == 0 ? 1 : length);
+                for (int i = 0; i < v.rows; i++) a[i, k] = all[k].m[i, 0].getComplexValue() / (length == 0 ? 1 : length);
             }
             echelon(a, tol, out List<int> pivots);
             return pivots.Count == all.Count ? MCMatError.OK : MCMatError.ERROR_SINGULARITY;

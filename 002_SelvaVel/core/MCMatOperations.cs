@@ -460,9 +460,7 @@ namespace SelvaVel
             {
                 MCTask.cancellationToken.ThrowIfCancellationRequested();
                 if (a[0, j] == 0) continue;
-                Complex[,] minor = new Complex[n - 1, n - 1];
-                for (int i = 1; i < n; i++) for (int k = 0; k < n - 1; k++) minor[i - 1, k] = a[i, k < j ? k : k + 1];
-                d += (j % 2 == 0 ? 1 : -1) * a[0, j] * laplace(minor);
+                d += (j % 2 == 0 ? 1 : -1) * a[0, j] * laplace(MCExprEngine<Complex>.minor(a, 0, j));
             }
             return d;
         }

@@ -91,7 +91,7 @@ namespace SelvaVel
             return !string.IsNullOrEmpty(str_value) && !double.TryParse(str_value, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
         }
 
-        private Complex getComplexValue()
+        internal Complex getComplexValue()
         {
             return isComplex() ? z_value : new Complex(d_value, 0.0);
         }
