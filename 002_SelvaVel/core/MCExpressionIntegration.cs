@@ -186,26 +186,5 @@ namespace SelvaVel
             }
             return MCExprNode.add(MCExprNode.mul(new MCExprNum(B / 2), lnOrPow(f.k)), MCExprNode.mul(new MCExprNum(C - B * p / 2), I));
         }
-
-        /// <summary>
-        /// n with the value val put in for the name x.
-        /// </summary>
-        internal static MCExprNode substitute(MCExprNode n, string x, MCExprNode val)
-        {
-            switch (n)
-            {
-                case MCExprSym s:
-                    return s.name == x ? val : n;
-                case MCExprNeg g:
-                    return MCExprNode.neg(substitute(g.operand, x, val));
-                case MCExprBin b:
-                    MCExprNode l = substitute(b.left, x, val), r = substitute(b.right, x, val);
-                    return b.op == '+' ? MCExprNode.add(l, r) : b.op == '-' ? MCExprNode.sub(l, r) : b.op == '*' ? MCExprNode.mul(l, r) : MCExprNode.div(l, r);
-                case MCExprCall c:
-                    return MCExprNode.call(c.name, c.args.Select(a => substitute(a, x, val)).ToArray());
-                default:
-                    return n;
-            }
-        }
     }
 }

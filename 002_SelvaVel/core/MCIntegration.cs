@@ -228,7 +228,8 @@ namespace SelvaVel
             if (!p.isBestimmt) return rest == null ? MCIntegrationReturnCode.NO_ERROR : MCIntegrationReturnCode.PARTIALLY_OR_COMPLETELY_NO_SOLUTION;
 
             MCExprNode A = bound(ei, p.a), B = bound(ei, p.b);
-            MCExprNode def = MCExprNode.sub(MCExpressionIntegration.substitute(F, x, B), MCExpressionIntegration.substitute(F, x, A));
+            Func<MCExprNode, MCExprNode> at = v => VASymbolic.substitute(F, new Dictionary<string, MCExprNode> { [x] = v });
+            MCExprNode def = MCExprNode.sub(at(B), at(A));
             if (rest != null) def = MCExprNode.add(def, MCExprNode.call("Int", rest, t, A, B));
             r.bestimmtesIntegralResultStr = def.ToString();
             if (rest != null) return MCIntegrationReturnCode.PARTIALLY_OR_COMPLETELY_NO_SOLUTION;
