@@ -192,7 +192,7 @@ namespace SelvaVel
                     x = gauss(a, identity(a.GetLength(0)), true, true, tol);
                     if (x != null) x = mul(x, b);
                     break;
-                case MCMatSolveAlg.SOLVE_TYPE_DET: x = cramer(a, b, tol); break;
+                case MCMatSolveAlg.SOLVE_TYPE_DET: x = cramer(a, b, m => detLR(m, tol), d => Complex.Abs(d) <= tol, Complex.Divide); break;
                 case MCMatSolveAlg.SOLVE_TYPE_LR: x = solveLR(a, b, tol); break;
                 default:
                     x = null;
@@ -239,21 +239,22 @@ namespace SelvaVel
             return x;
         }
         /// <summary>
-        /// x_ij = det(a with column i replaced by column j of b) / det(a).
+        /// Cramer's rule: x_ij = det(a with column i replaced by column j of b) / det(a); null if
+        /// det(a) is zero.
         /// </summary>
-        private static Complex[,] cramer(Complex[,] a, Complex[,] b, double tol)
+        private static T[,] cramer<T>(T[,] a, T[,] b, Func<T[,], T> det, Func<T, bool> isZero, Func<T, T, T> div)
         {
             int n = a.GetLength(0), k = b.GetLength(1);
-            Complex d = detLR(a, tol);
-            if (Complex.Abs(d) <= tol) return null;
-            Complex[,] x = new Complex[n, k];
+            T d = det(a);
+            if (isZero(d)) return null;
+            T[,] x = new T[n, k];
             for (int i = 0; i < n; i++)
             {
                 for (int j = 0; j < k; j++)
                 {
-                    Complex[,] ai = (Complex[,])a.Clone();
+                    T[,] ai = (T[,])a.Clone();
                     for (int r = 0; r < n; r++) ai[r, i] = b[r, j];
-                    x[i, j] = detLR(ai, tol) / d;
+                    x[i, j] = div(det(ai), d);
                 }
             }
             return x;
@@ -264,21 +265,9 @@ namespace SelvaVel
         private static MCMatError cramer(MCMat A, MCMat X, MCMat B, MCExpressionSimplify simp)
         {
             MCExprSymbolicEngine e = new MCExprSymbolicEngine(simp);
-            MCExprNode[,] a = e.walk(new MCExprSym(A.name), null, 0).m, b = e.walk(new MCExprSym(B.name), null, 0).m;
             Func<MCExprNode[,], MCExprNode> det = m => e.walk(MCExprNode.parse("det(m)"), new Dictionary<string, MCExprValue<MCExprNode>> { { "m", new MCExprValue<MCExprNode>(m) } }, 0).s;
-            MCExprNode d = det(a);
-            if (MCExprNode.isNum(d, 0)) return MCMatError.ERROR_SINGULARITY;
-            MCScalar[,] x = new MCScalar[A.rows, B.columns];
-            for (int i = 0; i < A.rows; i++)
-            {
-                for (int j = 0; j < B.columns; j++)
-                {
-                    MCExprNode[,] ai = (MCExprNode[,])a.Clone();
-                    for (int r = 0; r < A.rows; r++) ai[r, i] = b[r, j];
-                    x[i, j] = MCExpressionSimplify.toScalar(MCExprNode.div(det(ai), d));
-                }
-            }
-            return setMat(X, x);
+            MCExprNode[,] x = cramer(e.walk(new MCExprSym(A.name), null, 0).m, e.walk(new MCExprSym(B.name), null, 0).m, det, d => MCExprNode.isNum(d, 0), MCExprNode.div);
+            return x == null ? MCMatError.ERROR_SINGULARITY : setMat(X, toScalars(new MCExprValue<MCExprNode>(x), MCExpressionSimplify.toScalar));
         }
         private static Complex[,] solveLR(Complex[,] a, Complex[,] b, double tol)
         {
