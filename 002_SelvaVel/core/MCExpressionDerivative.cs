@@ -56,8 +56,7 @@ namespace SelvaVel
 
         private MCDerResult derive(string expr, string[] vars, bool substitute, bool simplify)
         {
-            MCExprValue<MCExprNode> v = substitute ? new MCExprSymbolicEngine(this).walk(prepareForProcessing(expr), 0) :
-                new MCExprValue<MCExprNode>(MCExprNode.parse(prepareForProcessing(expr)));
+            MCExprValue<MCExprNode> v = tree(expr, substitute);
             if (!v.isMatrix) return new MCDerResult { str = derive(v.s, vars, simplify).ToString() };
             MCMat r = new MCMat(string.Empty, v.m.GetLength(0), v.m.GetLength(1));
             for (int i = 0; i < r.rows; i++) for (int k = 0; k < r.columns; k++) r.m[i, k] = toScalar(derive(v.m[i, k], vars, simplify));
@@ -70,12 +69,19 @@ namespace SelvaVel
             {
                 for (int k = 0; k < r.columns; k++)
                 {
-                    MCDerResult e = derive(mat.m[i, k].getStringValue(MCOptions.MCPrecision.HIGH), vars, substitute, simplify);
-                    if (!e.isString()) throw new Exception("Das Element [" + (i + 1) + "," + (k + 1) + "] ist kein Skalar!");
-                    r.m[i, k] = toScalar(MCExprNode.parse(e.str));
+                    MCExprValue<MCExprNode> e = tree(mat.m[i, k].getStringValue(MCOptions.MCPrecision.HIGH), substitute);
+                    if (e.isMatrix) throw new Exception("Das Element [" + (i + 1) + "," + (k + 1) + "] ist kein Skalar!");
+                    r.m[i, k] = toScalar(derive(e.s, vars, simplify));
                 }
             }
             return new MCDerResult { mcMat = r };
+        }
+        /// <summary>
+        /// The tree of expr, with substitute through the symbolic engine.
+        /// </summary>
+        private MCExprValue<MCExprNode> tree(string expr, bool substitute)
+        {
+            return substitute ? new MCExprSymbolicEngine(this).walk(prepareForProcessing(expr), 0) : new MCExprValue<MCExprNode>(MCExprNode.parse(prepareForProcessing(expr)));
         }
         private MCExprNode derive(MCExprNode n, string[] vars, bool simplify)
         {

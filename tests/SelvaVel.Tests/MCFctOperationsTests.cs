@@ -72,6 +72,7 @@ public class MCFctOperationsTests
         MCSymTab r2 = simp.simplify("A*sqr(x)", 0);
         MCMat dm = der.derive(r2.mcMat, "x", true, true).mcMat;
         Assert.Equal(new[] { "2*x", "4*x" }, dm.m.Cast<MCScalar>().Select(e => e.str_value));
+        Assert.Equal(new[] { -1.0, -2.0 }, der.derive(simp.simplify("-A*x", 0).mcMat, "x", true, true).mcMat.m.Cast<MCScalar>().Select(e => e.d_value));
         p.n = 1;
         p.mcMat = r2.mcMat;
         MCDerivative.doNumericDerivativeCalculation(eval, p, out MCMat dn);
