@@ -331,72 +331,22 @@ namespace SelvaVel
         }
 
         /// <summary>
-        /// Gauss elimination with column pivot; 0 when a pivot is within toleranceForDeterminant.
+        /// LR decomposition with column pivot; 0 when a pivot is within toleranceForDeterminant.
         /// </summary>
-        protected override Complex det(Complex[,] a0)
+        protected override Complex det(Complex[,] a)
         {
-            Complex[,] a = (Complex[,])a0.Clone();
-            int n = a.GetLength(0);
-            Complex d = 1;
-            for (int k = 0; k < n; k++)
-            {
-                int p = pivot(a, k);
-                if (Complex.Abs(a[p, k]) <= MCOptions.getMainOptionElement().toleranceForDeterminant) return 0;
-                if (p != k) d = -d;
-                swapRows(a, p, k);
-                d = mul(d, a[k, k]);
-                for (int i = k + 1; i < n; i++)
-                {
-                    Complex f = div(a[i, k], a[k, k]);
-                    for (int j = k; j < n; j++) a[i, j] = sub(a[i, j], mul(f, a[k, j]));
-                }
-            }
-            return d;
+            return MCMat.detLR(a, MCOptions.getMainOptionElement().toleranceForDeterminant);
         }
         /// <summary>
         /// Gauss-Jordan with column pivot; singular when a pivot is within toleranceForInverseCalculation.
         /// </summary>
-        protected override Complex[,] inverse(Complex[,] a0)
+        protected override Complex[,] inverse(Complex[,] a)
         {
-            Complex[,] a = (Complex[,])a0.Clone();
             int n = a.GetLength(0);
-            Complex[,] r = new Complex[n, n];
-            for (int i = 0; i < n; i++) r[i, i] = 1;
-            for (int k = 0; k < n; k++)
-            {
-                MCTask.cancellationToken.ThrowIfCancellationRequested();
-                int p = pivot(a, k);
-                if (Complex.Abs(a[p, k]) <= MCOptions.getMainOptionElement().toleranceForInverseCalculation) throw new Exception("Die Matrix ist singulär und nicht invertierbar!");
-                swapRows(a, p, k);
-                swapRows(r, p, k);
-                Complex piv = a[k, k];
-                for (int j = 0; j < n; j++)
-                {
-                    a[k, j] = div(a[k, j], piv);
-                    r[k, j] = div(r[k, j], piv);
-                }
-                for (int i = 0; i < n; i++)
-                {
-                    Complex f = a[i, k];
-                    if (i == k || f == 0) continue;
-                    for (int j = 0; j < n; j++)
-                    {
-                        a[i, j] = sub(a[i, j], mul(f, a[k, j]));
-                        r[i, j] = sub(r[i, j], mul(f, r[k, j]));
-                    }
-                }
-            }
-            return r;
-        }
-        private static int pivot(Complex[,] a, int k)
-        {
-            int p = k;
-            for (int i = k + 1; i < a.GetLength(0); i++) if (Complex.Abs(a[i, k]) > Complex.Abs(a[p, k])) p = i;
-            return p;
-        }
-        private static void swapRows(Complex[,] a, int p, int k)
-        {
-            for (int j = 0; p != k && j < a.GetLength(1); j++) (a[p, j], a[k, j]) = (a[k, j], a[p, j]);
+            Complex[,] e = new Complex[n, n];
+            for (int i = 0; i < n; i++) e[i, i] = 1;
+            return MCMat.gauss(a, e, true, true, MCOptions.getMainOptionElement().toleranceForInverseCalculation)
+                ?? throw new Exception("Die Matrix ist singulär und nicht invertierbar!");
         }
     }
 

@@ -486,7 +486,7 @@ namespace SelvaVel
         /// <summary>
         /// 0 if a pivot is within tol.
         /// </summary>
-        private static Complex detLR(Complex[,] a, double tol)
+        internal static Complex detLR(Complex[,] a, double tol)
         {
             Complex[,] lr = decomposeLR(a, tol, out _, out int sign);
             Complex d = sign;
