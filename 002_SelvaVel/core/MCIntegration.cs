@@ -84,20 +84,7 @@ namespace SelvaVel
             };
             try
             {
-                double a = p.a.d_value, b = p.b.d_value;
-                double[] I;
-                switch (p.method)
-                {
-                    case MCIntegrationParameters.MCIntegrationMethod.Romberg:
-                        I = romberg(f, a, b, p.n, out data);
-                        break;
-                    case MCIntegrationParameters.MCIntegrationMethod.Adaptive:
-                        I = adaptive(f, a, b, p.precision / 100, p.maxDepth, out data);
-                        break;
-                    default:
-                        I = sum(f, p.method, a, b, p.n, out data);
-                        break;
-                }
+                double[] I = integrate(f, p, out data);
                 result = new MCMat(string.Empty, rows, cols);
                 for (int i = 0; i < rows; i++) for (int k = 0; k < cols; k++) result.m[i, k] = new MCScalar(I[i * cols + k]);
                 return I.All(double.IsFinite) ? MCIntegrationReturnCode.NO_ERROR : MCIntegrationReturnCode.VALUE_NOT_VALID;

@@ -210,7 +210,7 @@ namespace SelvaVel
                     {
                         x[k].getNumericValueFrom(new MCScalar(t));
                         return new[] { I(k - 1) };
-                    }, para[k])[0];
+                    }, para[k], out _)[0];
                 };
                 double v = I(para.Length - 1);
                 rc = double.IsFinite(v) ? IntRc.NO_ERROR : IntRc.VALUE_NOT_VALID;
