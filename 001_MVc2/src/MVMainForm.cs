@@ -435,10 +435,20 @@ namespace MVc2
         }
         
         /// <summary>
-        /// Has an empty body: the vertical bar style draws nothing in the plot.
+        /// Draws a vertical bar from the point down (or up) to the x axis, i.e. to the screen point
+        /// of (pt0[0], 0). Points off screen are skipped. The foot is held inside the picture box;
+        /// on a logarithmic y axis 0 lies infinitely far below, so the foot is the lower edge.
         /// </summary>
         private void drawVerticalBar(Graphics g, Pen penData, float[] scpt0, double[] pt0)
         {
+            if (!isScreenPoint(scpt0)) return;
+
+            float[] scptFoot = new float[2];
+            mvModel.mvTrafo.realToScreen(new double[] { pt0[0], 0.0 }, scptFoot);
+            if (mvModel.cs.yStyle == MVCoordSys.mvCSStyle.LOGARITHM) scptFoot[1] = Single.PositiveInfinity;
+            cutYScreenPoint(scptFoot);
+
+            g.DrawLine(penData, scpt0[0], scpt0[1], scpt0[0], scptFoot[1]);
         }
         /// <summary>
         /// A segment is drawn only if both end points are on screen. A segment that leaves the box
@@ -533,12 +543,21 @@ namespace MVc2
             g.DrawLine(penData, scpt0[0] + MVLEGEND_INNER_X_MARGIN + (2 * legendLinePieceLength / 3), scpt0[1] + MVLEGEND_INNER_Y_MARGIN + (entryNr + 0.55f) * legendLineHeight, scpt0[0] + MVLEGEND_INNER_X_MARGIN + (2 * legendLinePieceLength / 3), yH);
         }
         /// <summary>
-        /// Has an empty body: the vertical bar style has no legend sample, and only its text is
-        /// drawn.
+        /// Legend sample for vertical bars: one bar every MVLEGEND_VERTICAL_BAR_WIDTH pixels across
+        /// the piece, on a common foot (0.75 of the row), alternately reaching up to 0.25 and 0.45.
         /// </summary>
         private void drawVerticalBarsInLegend(Graphics g, Pen penData, float[] scpt0, int entryNr, float legendLinePieceLength, float legendLineHeight)
         {
+            penData.Width = Math.Min(penData.Width, MVLEGEND_MAX_LINEAR_WIDTH);
 
+            float yFoot = scpt0[1] + MVLEGEND_INNER_Y_MARGIN + (entryNr + 0.75f) * legendLineHeight;
+            float xH;
+
+            for (int i = 0; i * MVLEGEND_VERTICAL_BAR_WIDTH <= legendLinePieceLength; i++)
+            {
+                xH = scpt0[0] + MVLEGEND_INNER_X_MARGIN + i * MVLEGEND_VERTICAL_BAR_WIDTH;
+                g.DrawLine(penData, xH, yFoot, xH, scpt0[1] + MVLEGEND_INNER_Y_MARGIN + (entryNr + ((i % 2 == 0) ? 0.25f : 0.45f)) * legendLineHeight);
+            }
         }
         /// <summary>
         /// Legend sample for crosses: nrOfPointsInLegend crosses at mid-row. They are drawn through

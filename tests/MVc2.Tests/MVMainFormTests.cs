@@ -75,5 +75,27 @@ namespace MVc2.Tests
             m.cs.xmin = m.cs.ymin = m.cs.grid_xstart = m.cs.grid_ystart = m.cs.x0[0] = m.cs.x0[1] = 0.01;
             Assert.True(drawRed(m) > 100);
         }
+
+        [Fact]
+        public void VerticalBarsReachFromEachSampleToTheXAxisOnLinearAndLogAxesAndHaveALegendSample()
+        {
+            MVModel m = get<MVModel>(main, "mvModel");
+            get<PictureBox>(main, "pBoxMain").Size = new Size(400, 300);
+            m.mvSettings.legendVisible = false;
+            m.mvFctList.Add(new MVFctDefinition { name = "F", expression = "1/(1+j*w)", xmin = 0.1, steps = 20, mvPen = new MVPen { color = "Red", curveStyle = MVPen.MVCurveStyle.MVBARS_VERTICAL } });
+            m.cs.xmin = 0;
+            m.cs.ymin = 0;
+            m.cs.ymax = 1;
+            int bars = drawRed(m);
+            Assert.True(bars > 1000, bars.ToString());
+
+            m.mvSettings.legendVisible = true;
+            Assert.True(drawRed(m) > bars);
+
+            m.cs.yStyle = MVCoordSys.mvCSStyle.LOGARITHM;
+            m.cs.ymin = m.cs.grid_ystart = m.cs.x0[1] = 0.01;
+            m.mvSettings.legendVisible = false;
+            Assert.True(drawRed(m) > 1000);
+        }
     }
 }
