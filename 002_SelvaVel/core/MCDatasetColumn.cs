@@ -35,19 +35,27 @@ namespace SelvaVel
         }
 
         /// <summary>
-        /// The settings only; computed values are not saved.
+        /// The settings; computed values are not saved. A column with no function or scalar name
+        /// (an imported series) also keeps its values, as nothing could compute them again.
         /// </summary>
         public void writeToFile(BinaryWriter bw)
         {
             bw.Write(active);
             bw.Write(fctOrScalarName);
             bw.Write((int)reOrImType);
+            if (fctOrScalarName.Length > 0) return;
+            bw.Write(d_value?.Length ?? 0);
+            foreach (double d in d_value ?? new double[0]) bw.Write(d);
         }
         public void readFromFile(BinaryReader br)
         {
             active = br.ReadBoolean();
             fctOrScalarName = br.ReadString();
             reOrImType = (MCDataColReOrImType)br.ReadInt32();
+            if (fctOrScalarName.Length > 0) return;
+            int n = br.ReadInt32();
+            d_value = (n > 0) ? new double[n] : null;
+            for (int i = 0; i < n; i++) d_value[i] = br.ReadDouble();
         }
     }
 }

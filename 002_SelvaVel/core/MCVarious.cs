@@ -63,7 +63,7 @@ namespace SelvaVel
 
         #region validation
         /// <summary>
-        /// True if s may be placed in the lists: its name is an identifier, its definition parses and
+        /// True if s may be placed in the lists: its name is an identifier and not reserved, its definition parses and
         /// does not depend on itself, directly or through other elements. An element of the same name
         /// counts as replaced. On false the reason is shown.
         /// </summary>
@@ -82,9 +82,10 @@ namespace SelvaVel
         private static bool validationCheck(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl, string name,
             List<MCScalar> itemS, List<MCMat> itemM, List<MCFct> itemF)
         {
-            if (!MCExpression.isIdentifier(name))
+            string nameError = string.Empty;
+            if (MCExpression.isValidName(name, ref nameError) != MCOptions.MCCheckIdentifierError.NONE)
             {
-                showMessage("Der Bezeichner [" + name + "] ist ungültig! Er muss mit einem Buchstaben oder '_' beginnen und darf nur Buchstaben, Ziffern und '_' enthalten.");
+                showMessage(nameError);
                 return false;
             }
             string syntaxError = getSyntaxError(itemS, itemM, itemF);

@@ -320,6 +320,43 @@ public class MCMainWindowTests
     }
 
     /// <summary>
+    /// An imported series has no function or scalar to compute it again: its values go through
+    /// Datei -> Speichern and Öffnen, and the Datenreihe window's Speichern reads every column.
+    /// </summary>
+    [Fact]
+    public void DragAndDrop_FromMVDgl_SeriesKeepsItsValuesThroughSaveAndOpen()
+    {
+        MVModel mvModel = new MVModel();
+        mvModel.mvDatasetList.Add(new MVDataset { name = "Messung", x = new[] { 0.0, 0.5, 1.0 }, y = new[] { 1.0, 0.6, 0.37 } });
+        MCAnaModel model = newModel();
+        Assert.True(dropLoad(mvdglDragSave(mvModel), out MCAnaModel read, out _, out string excStr), excStr);
+        Assert.True(model.AddMergeAndCheckForDragAndDrop(read, out _, out excStr, true));
+
+        MCDataset ds = openProject(saveProject(model, new string[0], new (string, string[][])[0]), new List<string>(), new List<(string, string[][])>()).mcDatasetList.Single();
+        Assert.Equal(new[] { 0.0, 0.5, 1.0 }, ds.column[0].d_value);
+        Assert.Equal(new[] { 1.0, 0.6, 0.37 }, ds.column[1].d_value);
+        Assert.Equal("0.5\t0.6\t0\t0\t0", string.Join("\t", ds.column.Select(c => c.d_value[1].ToString("0.####", System.Globalization.CultureInfo.InvariantCulture))));
+    }
+
+    /// <summary>
+    /// A target that names a constant or function of the language is refused as the other
+    /// definition windows refuse it, and the constant keeps its value.
+    /// </summary>
+    [Fact]
+    public void InputLine_WithAReservedNameAsTarget_IsRefused()
+    {
+        MCAnaModel model = newModel();
+        List<string> messages = new List<string>();
+        MCTask.showMessage = (text, caption) => messages.Add(text);
+        launch(model, "pi = 3", false);
+        launch(model, "i = 5", false);
+
+        Assert.Empty(model.mcScalarList);
+        Assert.Equal(2, messages.Count(x => x.Contains("ist ein reservierter Name (Konstante oder Funktion)!")));
+        Assert.Equal("2*pi \r\n= 6.283185", launch(model, "2*pi", false)?.line);
+    }
+
+    /// <summary>
     /// What SelvaVel can't take is refused with the transfer error the drop shows.
     /// </summary>
     [Fact]
