@@ -63,9 +63,9 @@ namespace SelvaVel
 
         #region validation
         /// <summary>
-        /// True if s may be placed in the lists: its name is an identifier and not reserved, its definition parses and
-        /// does not depend on itself, directly or through other elements. An element of the same name
-        /// counts as replaced. On false the reason is shown.
+        /// True if s may be placed in the lists: its name is an identifier and not reserved, its
+        /// definition parses and does not depend on itself, directly or through other elements. An
+        /// element of the same name counts as replaced. On false the reason is shown.
         /// </summary>
         public static bool validationCheck(List<MCScalar> sl, List<MCMat> ml, List<MCFct> fl, MCScalar s)
         {
