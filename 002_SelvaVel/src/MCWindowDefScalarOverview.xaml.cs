@@ -294,12 +294,14 @@ namespace SelvaVel
       try
       { 
         // This handler is wired to both KeyDown and PreviewKeyDown. Skipping repeats stops a held
-        // key from deleting row after row.
+        // key from deleting row after row, and marking the press handled keeps the KeyDown that
+        // follows the PreviewKeyDown from deleting a second row.
         if (e.Key == Key.Delete && !e.IsRepeat) 
         {
           if (questionForCancellation()) { return; }
 
           deleteSelectedItem(); 
+          e.Handled = true;
         }
       }
       catch (Exception ex)
