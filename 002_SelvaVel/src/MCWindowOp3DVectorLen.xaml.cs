@@ -151,6 +151,9 @@ namespace SelvaVel
 
           // Any earlier result belongs to the previous vector.
           this.buttonViewResult.Visibility = Visibility.Hidden;
+          this.labelEqual.Visibility = Visibility.Hidden;
+          this.labelLenValue.Visibility = Visibility.Hidden;
+          this.labelLenValue.Content = string.Empty;
         }
       }
       catch (Exception exc)
