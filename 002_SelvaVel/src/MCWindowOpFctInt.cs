@@ -604,6 +604,7 @@ namespace SelvaVel
         {
             MCOptions mcOpt = MCOptions.getMainOptionElement();
             string exceptionStr = string.Empty;
+            MCIntegrationParameters newIntPara = null;
             try
             {
                 if ( questionForCancellation() )
@@ -612,12 +613,13 @@ namespace SelvaVel
                 }
                 // On failure the abstract function borrowed by getDataItem must go back before
                 // returning.
-                if ( !getDataItem( out mcLocalIntPara ) || !validationCheck( mcLocalIntPara ) )
+                if ( !getDataItem( out newIntPara ) || !validationCheck( newIntPara ) )
                 {
                     this.Cursor = orgCursor;
-                    transferBackAbstractFct( mcLocalIntPara );
+                    transferBackAbstractFct( newIntPara );
                     return;
                 }
+                mcLocalIntPara = newIntPara;
                 // Old results are cleared before the new run, so the view buttons cannot show data
                 // from a previous run.
                 mcMatResult = null;
@@ -650,7 +652,7 @@ namespace SelvaVel
             catch ( Exception excp )
             {
                 dialogIsEnabled( true );
-                transferBackAbstractFct( mcLocalIntPara );
+                transferBackAbstractFct( newIntPara );
                 MessageBox.Show( "Exception aufgetreten!\r\n\r\n[" + excp.Message + "]", "Fehler" );
             }
         }
