@@ -296,6 +296,8 @@ namespace SelvaVel
                             throw new Exception("Das zu löschende Element [" + varName + "] ist keine Vektorfunktion - und kann hier nicht gelöscht werden!");
 
                         localVAList.Remove(vaElement);
+                        if (this.vaSpaceCurve == vaElement)
+                            this.vaSpaceCurve = null;
                         // The deleted name is no longer present, so this leaves no curve selected.
                         updateComboBox_CurveName(varName);
                     }
@@ -581,6 +583,7 @@ namespace SelvaVel
             }
             catch (Exception ex)
             {
+                inputResults += "- Exception: " + ex.Message + "\r\n";
                 MessageBox.Show("Exception aufgetreten!\r\n\r\n[" + ex.Message + "]", "Fehler");
             }
 
