@@ -530,7 +530,7 @@ namespace SelvaVel
                     if (foundInList == false)
                     {
                         // transfer back
-                        if (this.localFctList.Contains(tmpElement.diffVarAbFct) == false)
+                        if ((this.localFctList.Contains(tmpElement.diffVarAbFct) == false) && this.localScalarList.Exists(x => Object.ReferenceEquals(x, tmpElement.diffVarScalar)))
                         {
                             this.localScalarList.RemoveAll(x => String.Compare(x.name, tmpElement.diffVarAbFct.name) == 0);
                             this.localFctList.Add(tmpElement.diffVarAbFct);
