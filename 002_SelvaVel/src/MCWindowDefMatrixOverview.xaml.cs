@@ -440,12 +440,14 @@ namespace SelvaVel
             try
             {
                 // This handler is wired to both KeyDown and PreviewKeyDown. IsRepeat keeps a held
-                // key from deleting row after row.
+                // key from deleting row after row, and Handled keeps the KeyDown that follows the
+                // PreviewKeyDown from deleting a second row.
                 if (e.Key == Key.Delete && !e.IsRepeat)
                 {
                     if (questionForCancellation()) return;
 
                     this.deleteSelectedItem();
+                    e.Handled = true;
                 }
             }
             catch (System.Exception ex)

@@ -1692,7 +1692,8 @@ namespace SelvaVel
 			try
 			{
 				// The handler is wired to both KeyDown and PreviewKeyDown. Skipping repeats limits
-				// a held key to one delete per handler per press.
+				// a held key to one delete per press, and Handled keeps the KeyDown that follows the
+				// PreviewKeyDown from deleting a second row.
 				if (e.Key == Key.Delete)
 				{
 					if (!e.IsRepeat)
@@ -1700,6 +1701,7 @@ namespace SelvaVel
 						if (this.questionForCancellation()) return;
 
 						this.dataGrid_DeleteSelectedItem(sender);
+						e.Handled = true;
 					}
 				}
 			}
