@@ -54,7 +54,7 @@ namespace SelvaVel
             string errString = string.Empty;
 
             // Teste Namenseingabe auf RichtigKEIT
-            if (MCExpression.isValidName(mcFct.name, ref errString, null, 16) != 0)
+            if (MCExpression.isValidName(mcFct.name, ref errString, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
             {
                 MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n" +
                                 "\n" + errString, "Fehler");

@@ -69,7 +69,7 @@ namespace SelvaVel
 
             // The result is ignored. Any text it writes to errString is collected with the checks
             // below, so all problems appear in one message.
-            MCExpression.isValidName(mcMat.name, ref errString, null, 16);
+            MCExpression.isValidName(mcMat.name, ref errString, null, (int)MCOptions.MCForbiddenNames.KEYWORDS);
 
             // Rows and columns must both lie in 1..200 inclusive.
             if (mcMat.rows < 1 || mcMat.columns < 1 || mcMat.rows > 200 || mcMat.columns > 200)

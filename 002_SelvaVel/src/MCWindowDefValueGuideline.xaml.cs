@@ -183,7 +183,7 @@ namespace SelvaVel
 				return isOK;
 			}
 
-			if ((int)MCExpression.isValidName(mcFct.name, ref err, null, 16) != 0)
+			if (MCExpression.isValidName(mcFct.name, ref err, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
 			{
 				System.Windows.MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :" + "\r\n\r\n" + err, "Fehler");
 				isOK = false;

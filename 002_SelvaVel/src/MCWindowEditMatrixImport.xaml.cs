@@ -85,7 +85,7 @@ namespace SelvaVel
             bool rc = true;
             string errorStr = string.Empty;
 
-            if (MCExpression.isValidName(mcMat.name, ref errorStr, null, 16) != MCOptions.MCCheckIdentifierError.NONE)
+            if (MCExpression.isValidName(mcMat.name, ref errorStr, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
             {
                 MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n\r\n" + errorStr, "Fehler");
                 rc = false;

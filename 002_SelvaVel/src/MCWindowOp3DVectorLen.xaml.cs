@@ -171,7 +171,7 @@ namespace SelvaVel
       bool rc = true;
 
       // On failure, str holds the message shown to the user.
-      if (MCExpression.isValidName(cp.name, ref str, null, 16) != MCOptions.MCCheckIdentifierError.NONE)
+      if (MCExpression.isValidName(cp.name, ref str, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
       {
         MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :" + "\r\n\r\n" + str, "Fehler");
         rc = false;

@@ -168,7 +168,7 @@ namespace SelvaVel
         {
             bool rc = true;
             string errString = string.Empty;
-            if (MCExpression.isValidName(cp.name, ref errString, null, 16) != MCOptions.MCCheckIdentifierError.NONE)
+            if (MCExpression.isValidName(cp.name, ref errString, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
             { System.Windows.MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n\r\n" + errString, "Fehler"); rc = false; }
 
             return rc;

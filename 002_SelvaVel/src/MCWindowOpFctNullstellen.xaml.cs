@@ -470,7 +470,7 @@ namespace SelvaVel
             if( targetName.Length > 0)
             {
                 string nameStr = string.Empty;
-                if (MCExpression.isValidName(targetName, ref nameStr, null, 16) != 0) 
+                if (MCExpression.isValidName(targetName, ref nameStr, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE) 
                 {
                     rcStr += nameStr;
                 }

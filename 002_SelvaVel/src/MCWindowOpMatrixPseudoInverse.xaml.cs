@@ -212,7 +212,7 @@ namespace SelvaVel
 
             // On failure the text gathered in names is
             // shown.
-            if (MCExpression.isValidName(cp.name, ref names,null,16) != MCOptions.MCCheckIdentifierError.NONE)
+            if (MCExpression.isValidName(cp.name, ref names,null,(int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
             {
                 System.Windows.MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n\r\n" + names,
                                                "Fehler");

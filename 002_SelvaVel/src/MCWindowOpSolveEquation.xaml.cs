@@ -359,7 +359,7 @@ namespace SelvaVel
                     rcStr += "- Der Bezeichner für die Nebenwerte ist zu lang! - Das Maximum sind [" + 13.ToString() + "] Zeichen.\r\n";
                 }
 
-                else if (MCExpression.isValidName(cp.sideValueVarName, ref str, null, 16) != MCOptions.MCCheckIdentifierError.NONE)
+                else if (MCExpression.isValidName(cp.sideValueVarName, ref str, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
                 {
                     rcStr += str;
                 }
@@ -369,7 +369,7 @@ namespace SelvaVel
             {
                 str = string.Empty;
 
-                if (MCExpression.isValidName(targetName, ref str, null, 16) != MCOptions.MCCheckIdentifierError.NONE)
+                if (MCExpression.isValidName(targetName, ref str, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
                 {
                     rcStr += str;
                 }

@@ -396,7 +396,7 @@ namespace SelvaVel
             string strChk = string.Empty;
 
             // CoordSys-name Check Start
-            isValidName(vaCs.name, ref strChk, null, 16);
+            isValidName(vaCs.name, ref strChk, null, (int)MCOptions.MCForbiddenNames.KEYWORDS);
             if (strChk.Length == 0)
             {
                 // The producer check runs only when the name itself passed isValidName. Shipped

@@ -345,7 +345,7 @@ namespace SelvaVel
             string chk = string.Empty;
 
             // isValidName appends its messages to chk; any text in chk fails the check.
-            MCExpression.isValidName(vaField.name, ref chk, null, 16);
+            MCExpression.isValidName(vaField.name, ref chk, null, (int)MCOptions.MCForbiddenNames.KEYWORDS);
 
             // Drafts may have no coordinate system.
             if (!vaField.isDraft && vaField.vaCoordSys == null)

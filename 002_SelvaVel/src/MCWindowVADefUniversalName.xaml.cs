@@ -86,7 +86,7 @@ namespace SelvaVel
             string errMsg = String.Empty;
 
             // Any nonzero result means the name is rejected. errMsg then holds the reason.
-            if (MCExpression.isValidName(name, ref errMsg) != 0)
+            if (MCExpression.isValidName(name, ref errMsg) != MCOptions.MCCheckIdentifierError.NONE)
             {
                 MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :\r\n\n"+errMsg,
                                  "Fehler");

@@ -394,7 +394,7 @@ namespace SelvaVel
             {
                 // The return value is discarded. Only what this call adds to strForExc affects the
                 // result.
-                MCExpression.isValidName(mcObj.targetName, ref strForExc, null, 16);
+                MCExpression.isValidName(mcObj.targetName, ref strForExc, null, (int)MCOptions.MCForbiddenNames.KEYWORDS);
             }
 
             // Es muss eine NablaOp ausgewählt sein

@@ -376,7 +376,7 @@ namespace SelvaVel
             string errStr = string.Empty;
 
             // errStr is passed by reference, so name problems join the messages below in one box.
-            MCExpression.isValidName(vaVector.name, ref errStr, null, 16);
+            MCExpression.isValidName(vaVector.name, ref errStr, null, (int)MCOptions.MCForbiddenNames.KEYWORDS);
 
             // Drafts are checked only for their name.
             if (vaVector.isDraft == false)

@@ -222,8 +222,8 @@ namespace SelvaVel
         {
             bool lrc = true;
             string errStr = string.Empty;
-            // 16 (MCOptions.MCForbiddenNames.KEYWORDS) also refuses the names of constants and functions.
-            if (MCExpression.isValidName(cp.name, ref errStr, null, 16) != MCOptions.MCCheckIdentifierError.NONE)
+            // MCOptions.MCForbiddenNames.KEYWORDS also refuses the names of constants and functions.
+            if (MCExpression.isValidName(cp.name, ref errStr, null, (int)MCOptions.MCForbiddenNames.KEYWORDS) != MCOptions.MCCheckIdentifierError.NONE)
             {
                 MessageBox.Show("Bitte prüfen Sie Ihre Eingaben! :" + "\r\n" + "\r\n" + errStr, "Fehler");
                 lrc = false;
