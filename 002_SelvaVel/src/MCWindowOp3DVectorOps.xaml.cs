@@ -268,9 +268,6 @@ namespace SelvaVel
         {
             int activeIndex = -1;
             int loopIndex = -1;
-            // 2 is the index of scalarMultiplication. It must change together with MCVectorOpIndex
-            // and the item order of comboBoxOp.
-            int indexScalarOp = 2;
             if (mcMatA == null)
                 return;
 
@@ -285,7 +282,7 @@ namespace SelvaVel
             comboBoxVectorB.Items.Clear();
             // Every operation except scalar multiplication takes a 3D vector as b. Scalar
             // multiplication takes any scalar as λ.
-            if (comboBoxOp.SelectedIndex != indexScalarOp)
+            if (comboBoxOp.SelectedIndex != (int)MCVectorOpIndex.scalarMultiplication)
             {
                 foreach (MCMat m in localMatList)
                 {
