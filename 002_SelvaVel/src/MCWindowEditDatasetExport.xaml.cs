@@ -698,6 +698,11 @@ namespace SelvaVel {
                 // init all values
                 //-------------------------------------------------
                 dataset.initializeColumnValues();
+                // A zero or negative lower bound has no logarithm, so a log-scale run ends with
+                // an exception instead of producing NaN values.
+                if (dataset.scaleType == MCDataset.MCDatasetScaleType.LOG && dataset.x_min <= 0) {
+                    throw new Exception("In Spalte 1: Bei logarithmischer Skala muss die untere Grenze größer als 0 sein!");
+                }
 
                 //------------------------------------------
                 //---- start calculation ----
@@ -710,11 +715,7 @@ namespace SelvaVel {
                     if (dataset.scaleType == MCDataset.MCDatasetScaleType.LOG) {
                         // Log scale: the exponent runs evenly from Log10(x_min) to Log10(x_max),
                         // so with x_min=1, x_max=1000 and steps=3 the abscissa is 1, 10, 100,
-                        // 1000. A zero or negative lower bound has no logarithm, so the run
-                        // ends with an exception instead of producing NaN values.
-                        if (dataset.x_min <= 0) {
-                            throw new Exception("In Spalte 1: Bei logarithmischer Skala muss die untere Grenze größer als 0 sein!");
-                        }
+                        // 1000.
                         tempScalar.d_value = Pow(10, Log10(dataset.x_min) + k * (Log10(dataset.x_max) - Log10(dataset.x_min)) / dataset.steps);
                     } else {
                         // Linear scale: k runs from 0 to steps inclusive, so the series holds
