@@ -416,9 +416,6 @@ namespace SelvaVel
                 if (validationCheck(name, ref helpStr))
                 {
                     mcMatA = localMatList.Find(x => 0 == string.Compare(x.name, name));
-                    // mcA records which matrix the eigenvalues belong to. It is set even if the
-                    // run later fails.
-                    mcA = mcMatA;
                 }
                 else
                     winStr = winStr + "\r\nIn der Matrix-Auswahl: " + helpStr;
@@ -460,7 +457,10 @@ namespace SelvaVel
                 objPassed.mcAlg = (MCMat.MCMatEigenvalueAlg)comboBoxSolvingMethod.SelectedIndex;
 
                 // Old eigenvalues are dropped before the run. A failed run then leaves none for
-                // the eigenvector step, which checks mcEvs for null.
+                // the eigenvector step, which checks mcEvs for null. mcA records which matrix the
+                // eigenvalues belong to; it changes only here, together with mcEvs, so an input
+                // error above keeps the old pair.
+                mcA = mcMatA;
                 mcEvs = null;
 
                 // This must run before StartNew, because it calls MCTask.resetCtsAndToken and
